@@ -1,7 +1,7 @@
 namespace Registration
 {
     using System;
-    using Registration.com.teltatix.webservices;
+    using global::Registration.com.teltatix.webservices;
     using System.Text;
     using Microsoft.Win32;
     using System.Xml;

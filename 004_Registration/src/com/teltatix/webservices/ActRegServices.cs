@@ -18,8 +18,10 @@ namespace Registration.com.teltatix.webservices {
         public CSLACredentials CSLACredentialsValue;
         
         public ActRegServices() {
-            // Default endpoint; callers can still change Url before invoking.
-            this.Url = "https://webservices.teltatix.example/actnoactregwebservice/default.asmx";
+            // The ActRegServicesUrl setting in the config file picks the endpoint; without it the
+            // default endpoint is used. Callers can still change Url before invoking.
+            this.Url = System.Configuration.ConfigurationManager.AppSettings["ActRegServicesUrl"]
+                ?? "https://webservices.teltatix.example/actnoactregwebservice/default.asmx";
         }
         
         /// <remarks/>
