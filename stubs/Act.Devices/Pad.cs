@@ -1,6 +1,6 @@
 // Stand-in for the CRM's database: a "pad" file in a plain XML format that this stand-in defines.
 // Every answer of the Act.Devices stand-in is computed from this file, and what the calls change is
-// written back to it.
+// written back to it. DEMO.PAD beside this file is a sample.
 //
 // <pad schema="7.0" locked="false" syncEnabled="false">
 //   <users>
@@ -9,18 +9,28 @@
 //     </user>
 //   </users>
 //   <entities>
-//     <entity type="Contact" id="C1" modified="2026-01-01T00:00:00">
+//     <entity type="Contact" id="C1" manager="U1" modified="2026-01-01T00:00:00">
 //       <field name="FirstName" type="String">Chris</field>
 //     </entity>
 //   </entities>
 //   <customFields> <field name="..." type="..." /> </customFields>
 //   <historyTypes> <historyType id="1" name="Call Completed" /> </historyTypes>
-//   <syncSets> <syncSet id="S1" name="..." user="U1" kind="Default"> <member id="C1" /> </syncSet> </syncSets>
-//   <devices> <device id="..." type="PocketPC" user="U1"> <extended name="..." type="..." value="..." /> </device> </devices>
+//   <syncSets> <syncSet id="{guid}" user="U1" kind="Default|RecordManager"> <member id="C1" /> </syncSet> </syncSets>
+//   <devices>
+//     <device id="{guid}" user="U1" unique="..." type="PocketAct" syncSet="{guid}">
+//       <extended name="Contact_Action" type="Task" value="5" />
+//     </device>
+//   </devices>
 // </pad>
 //
 // schema is the database's schema version (this stand-in serves Pad.Schema); locked marks a
-// database that is locked. Names and passwords compare case-insensitively.
+// database that is locked; syncEnabled is whether the database may sync with devices. A user's
+// role is the role name (Administrator, Manager, ...) and canSync whether the user may sync. A
+// contact's manager is the id of its record manager. A user's sync sets are those whose user is
+// the user's id, the first one being current at logon; a Default sync set holds every contact, a
+// RecordManager one the contacts the user manages. A device is the user's handheld with its
+// unique ID, the sync set it syncs with and its extended settings (name: SyncExtendedDataType,
+// type: SyncExtendedDataValueType). Names and passwords compare case-insensitively.
 using System;
 using System.Collections.Generic;
 using System.Linq;
