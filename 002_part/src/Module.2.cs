@@ -7,26 +7,26 @@ unsafe partial class Module{
 [DllImport("user32.dll")] public static extern int SendMessageA(HWND__* p0, uint p1, uint p2, int p3);
 [DllImport("msvcrt.dll")] public static extern void free(void* p0);
 [DllImport("msvcrt.dll")] public static extern void* malloc(uint p0);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern AFX_MODULE_STATE* AfxGetModuleState();
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern AFX_MODULE_STATE* AfxGetModuleState();
 [DllImport("msvcrt.dll")] public static extern int _mbsicmp(byte* p0, byte* p1);
 [DllImport("kernel32.dll")] public static extern int CopyFileA(sbyte* p0, sbyte* p1, int p2);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern int GdiObjectAttach(CGdiObject* p0, void* p1);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern int clock();
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern CWnd* GetDlgItem(CWnd* p0, int p1);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern void SetWindowText(CWnd* p0, sbyte* p1);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern int DestroyWindow(CWnd* p0);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern int GdiObjectAttach(CGdiObject* p0, void* p1);
+[DllImport("msvcrt.dll"), SuppressUnmanagedCodeSecurity] public static extern int clock();
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern CWnd* GetDlgItem(CWnd* p0, int p1);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void SetWindowText(CWnd* p0, sbyte* p1);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern int DestroyWindow(CWnd* p0);
 [DllImport("kernel32.dll")] public static extern void Sleep(uint p0);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern void WordArraySetAtGrow(CWordArray* p0, int p1, ushort p2);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern int DefaultWindowProc(CWnd* p0);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern void DialogOnCancel(CDialog* p0);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern void DDX_Text(CDataExchange* p0, int p1, ATL.a* p2);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern void DialogOnOk(CDialog* p0);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern void DDX_Control(CDataExchange* p0, int p1, CWnd* p2);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void WordArraySetAtGrow(CWordArray* p0, int p1, ushort p2);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern int DefaultWindowProc(CWnd* p0);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DialogOnCancel(CDialog* p0);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DDX_Text(CDataExchange* p0, int p1, ATL.a* p2);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DialogOnOk(CDialog* p0);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DDX_Control(CDataExchange* p0, int p1, CWnd* p2);
 [DllImport("gdi32.dll")] public static extern HFONT__* CreateFontA(int p0, int p1, int p2, int p3, int p4, uint p5, uint p6, uint p7, uint p8, uint p9, uint p10, uint p11, uint p12, sbyte* p13);
 [DllImport("user32.dll")] public static extern int DestroyIcon(HICON__* p0);
 [DllImport("user32.dll")] public static extern HICON__* LoadIconA(HINSTANCE__* p0, sbyte* p1);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern void WindowOnDestroy(CWnd* p0);
-[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity] public static extern void DDV_MaxChars(CDataExchange* p0, ATL.a* p1, int p2);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void WindowOnDestroy(CWnd* p0);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DDV_MaxChars(CDataExchange* p0, ATL.a* p1, int p2);
 
 public static void SellazaMicroPause(ushort hundredths)
 {
@@ -76,24 +76,24 @@ return 0;
 
 public static HWND__* SellazaMainWnd(){ 
 if (AfxGetMainWnd() != null) {
-return *(HWND__**)((byte*)AfxGetMainWnd() + 28);
+return (HWND__*)*(int*)((byte*)AfxGetMainWnd() + 28);
 }
 return ((HWND__*)0);
 }
 
 public static int SellazaFileExists(ATL.a* csFileName){
-return SellazaIsFile(*(sbyte**)csFileName);
+return SellazaIsFile((sbyte*)*(int*)csFileName);
 }
 
 public static int CompareNoCase(ATL.a* pstr1, ATL.a* pstr2){
-var c = *(byte**)pstr2;
-return _mbsicmp(*(byte**)pstr1, c);
+var c = (byte*)*(int*)pstr2;
+return _mbsicmp((byte*)*(int*)pstr1, c);
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
 public static bool SellazaCopyFile(ATL.a* csSource, ATL.a* csDest, [MarshalAs(UnmanagedType.U1)] bool bCopyIfNewer, [MarshalAs(UnmanagedType.U1)] bool bAlwaysCopy)
 {
-if (SellazaIsFile(*(sbyte**)csSource) == 0) {
+if (SellazaIsFile((sbyte*)*(int*)csSource) == 0) {
 return false;
 }
 // If the source is missing, nothing is copied. Otherwise, bAlwaysCopy wins. bCopyIfNewer copies
@@ -101,21 +101,21 @@ return false;
 // happens only when the destination is missing.
 var bCopy = bAlwaysCopy;
 if (!bAlwaysCopy && bCopyIfNewer) {
-if (SellazaIsFile(*(sbyte**)csDest)!= 0) {
+if (SellazaIsFile((sbyte*)*(int*)csDest)!= 0) {
 bCopy = SellazaCompareFileTime(csDest, csSource) == 1;
 }
 else {
 bCopy = true;
 }
 }
-else if (SellazaIsFile(*(sbyte**)csDest) == 0) {
+else if (SellazaIsFile((sbyte*)*(int*)csDest) == 0) {
 bCopy = true;
 }
 var flag = false;
 if (bCopy==true) {
 // Passing 0 as the last argument lets CopyFileA overwrite an existing destination. The result is
 // true only when the copy itself succeeds.
-flag = CopyFileA(*(sbyte**)csSource, *(sbyte**)csDest, 0) != 0;
+flag = CopyFileA((sbyte*)*(int*)csSource, (sbyte*)*(int*)csDest, 0) != 0;
 };
 return flag;
 }
@@ -175,9 +175,9 @@ DialogOnCancel((CDialog*)c1);
 public static int DownloadStatBoxDestroyWindow(DlgDLStatBox* c){
 var c1 = c;
 // Each icon handle is zeroed after DestroyIcon so a later destroy does not release it twice.
-DestroyIcon(*(HICON__**)((byte*)c1 + 144));
+DestroyIcon((HICON__*)*(int*)((byte*)c1 + 144));
 *(int*)((byte*)c1 + 144) = 0;
-DestroyIcon(*(HICON__**)((byte*)c1 + 148));
+DestroyIcon((HICON__*)*(int*)((byte*)c1 + 148));
 *(int*)((byte*)c1 + 148) = 0;
 return DestroyWindow((CWnd*)c1);
 }
@@ -198,7 +198,7 @@ return (HDC__*)num;
 public static HICON__* AppLoadIcon(CWinApp* c, uint nIDResource){
 // The resource ID is cut to 16 bits and passed as a pointer value, which is how integer resource
 // IDs are given to LoadIconA.
-return LoadIconA(*(HINSTANCE__**)((byte*)AfxGetModuleState() + 12), (sbyte*)((ushort)nIDResource));
+return LoadIconA((HINSTANCE__*)*(int*)((byte*)AfxGetModuleState() + 12), (sbyte*)((ushort)nIDResource));
 }
 
 public static void ErrorDialogDestructor(DlgError* c){
@@ -220,18 +220,18 @@ DialogOnOk((CDialog*)c1);
 
 public static void LogViewShowText(LogView* c){
 var c1 = (LogView*)c;
-SetWindowText(GetDlgItem((CWnd*)c1, 1528), *(sbyte**)((byte*)c1 + 112));
+SetWindowText(GetDlgItem((CWnd*)c1, 1528), (sbyte*)*(int*)((byte*)c1 + 112));
 }
 
 public static int EditGetLineCount(CEdit* c){
 var c1 = (CEdit*)c;
-return SendMessageA(*(HWND__**)((byte*)c1 + 28), 186, 0, 0);
+return SendMessageA((HWND__*)*(int*)((byte*)c1 + 28), 186, 0, 0);
 }
 
 public static void TempBufferDestructor(ATL.ej* c){
 var c1 = (ATL.ej*)c;
 // Only a pointer that differs from the inline storage came from malloc and may be freed.
-if (*(byte**)c1 != ((byte*)c1 + 4)) {
+if ((byte*)*(int*)c1 != ((byte*)c1 + 4)) {
 TempBufferFreeHeap((ATL.ej*)c1);
 }
 }
@@ -246,11 +246,11 @@ if (nBytes <= 128) {
 else {
 TempBufferAllocateHeap((ATL.ej*)c1, nBytes);
 }
-return *(sbyte**)c1;
+return (sbyte*)*(int*)c1;
 }
 
 public static void TempBufferFreeHeap(ATL.ej* c){
-free(*(void**)c);
+free((void*)*(int*)c);
 }
 
 public static void TempBufferAllocateHeap(ATL.ej* c, uint nBytes){

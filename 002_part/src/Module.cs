@@ -360,7 +360,7 @@ internal partial class Module {
         exq((CActQuickFileHeader*)c);
     }
     public static unsafe CActQuickGroup* exl(CActQuickFiles* c) {
-        return *(CActQuickGroup**)((int)c + 4);
+        return (CActQuickGroup*)*(int*)((int)c + 4);
     }
     /// <summary>
     /// Returns the byte offset of the last occurrence of ch, or -1. The search is multibyte-aware,
@@ -386,15 +386,15 @@ internal partial class Module {
     /// node. A null position throws, so callers must stop at the end of the list.
     /// </summary>
     public static unsafe void** ezt(CPtrList* c, __POSITION** rPosition) {
-        CPtrList.CNode* i = *(CPtrList.CNode**)rPosition;
+        CPtrList.CNode* i = (CPtrList.CNode*)*(int*)rPosition;
         if (i == null) {
             AfxThrowInvalidArgException();
         }
-        *((CPtrList.CNode**)rPosition) = *(CPtrList.CNode**)i;
+        *((int*)rPosition) = *(int*)i;
         return (void**)((int)i + 8);
     }
     public static unsafe __POSITION* ezu(CPtrList* c) {
-        return *(__POSITION**)((int)c + 4);
+        return (__POSITION*)*(int*)((int)c + 4);
     }
     /// <summary>
     /// Maps an OLE date onto a continuous scale. A negative date keeps its whole-day part signed
