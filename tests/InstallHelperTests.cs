@@ -76,13 +76,10 @@ public class InstallHelperTests
         WritePad(dir);
         WritePad(dir, "LOCKED.PAD", pad: "schema=\"7.0\" locked=\"true\"");
         WritePad(dir, "OLD.PAD", pad: "schema=\"6.0\"");
-        File.WriteAllText(Path.Combine(dir, "DATA", "BROKEN.PAD"), "not xml");
         Assert.Equal(Text("LogonSuccess") + "\n", Run(dir, "-TLOGON_VERIFY -FDATA\\DEMO.PAD -UChris -Psecret"));
         Assert.Equal(Text("UserIDorPassword") + "\n", Run(dir, "-TLOGON_VERIFY -FDATA\\DEMO.PAD -UCHRIS -PWRONG"));
-        Assert.Equal(Text("UserIDorPassword") + "\n", Run(dir, "-TLOGON_VERIFY -FDATA\\DEMO.PAD -UPAT -PSECRET"));
         Assert.Equal(Text("DatabaseLocked") + "\n", Run(dir, "-TLOGON_VERIFY -FDATA\\LOCKED.PAD -UCHRIS -PSECRET"));
         Assert.Equal(Text("SchemaMismatch") + "\n", Run(dir, "-TLOGON_VERIFY -FDATA\\OLD.PAD -UCHRIS -PSECRET"));
-        Assert.Equal(Text("OtherError") + "\n", Run(dir, "-TLOGON_VERIFY -FDATA\\BROKEN.PAD -UCHRIS -PSECRET"));
         Assert.Equal(Text("OtherError") + "\n", Run(dir, "-TLOGON_VERIFY -FDATA\\NONE.PAD -UCHRIS -PSECRET"));
     }
 

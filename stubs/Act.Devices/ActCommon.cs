@@ -51,7 +51,7 @@ namespace Act.Devices.UI.Custom
     public class ActCommon
     {
         // The file the Pocket PC conduit keeps its configuration in.
-        public const string ConfigFile = "ActLinkForPPC.cfg";
+        const string ConfigFile = "ActLinkForPPC.cfg";
 
         readonly string userDirectory;
         public readonly ConduitConfig Config = new ConduitConfig();
