@@ -7,15 +7,15 @@ unsafe partial class Module
 {
 	const uint CP_UTF8 = 65001;
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[DllImport("msvcrt.dll")]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void delete(void* p0);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[DllImport("kernel32.dll")]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int WideCharToMultiByte(uint p0, uint p1, ushort* p2, int p3, sbyte* p4, int p5, sbyte* p6, int* p7);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[DllImport("msvcrt.dll")]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void* @new(uint p0);
 
@@ -35,7 +35,7 @@ unsafe partial class Module
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	public static extern uint GetCurrentThreadId();
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[DllImport("msvcrt.dll")]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	public static extern unsafe uint strlen(sbyte* p0);
 
@@ -751,5 +751,81 @@ unsafe partial class Module
 		SellazaAct7SyncAPI m = (SellazaAct7SyncAPI)gch.Target;
 
 		return m;
+	}
+
+	// The sync tool's hold on its session: a native block whose int at offset 4 holds the GCHandle of
+	// the SellazaAct7SyncAPI (Initialize sets it).
+	public static void* nogc_syncAPI;
+
+	// The log files Initialize was given; an empty path leaves that log off.
+	public static sbyte* g_tcLogPath;
+	public static sbyte* g_tcErrorLogPath;
+
+	// The message and kind of the last CRM failure, as GetLastACTError returns them.
+	public static sbyte* g_tcLastError;
+	public static int g_iExceptionType;
+
+	/// <summary>
+	/// The sync tool's first call: logs on to the database as the user and keeps the session, and the
+	/// paths of the log and the error log, for the calls that follow. A second call replaces the
+	/// session. Returns whether the log-on worked.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static unsafe bool Initialize(sbyte* szDatabase, sbyte* szUserName, sbyte* szPassword, sbyte* szLogPath, sbyte* szErrorLogPath)
+	{
+		if (nogc_syncAPI != null)
+		{
+			Shutdown();
+			GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4))).Free();
+		}
+		else
+			nogc_syncAPI = @new(8);
+
+		g_tcLogPath = SystemString_To_NewTCharArray(new String(szLogPath));
+		g_tcErrorLogPath = SystemString_To_NewTCharArray(new String(szErrorLogPath));
+
+		SellazaAct7SyncAPI syncAPI = new SellazaAct7SyncAPI();
+		*(int*)((byte*)nogc_syncAPI + 4) = (int)GCHandle.ToIntPtr(GCHandle.Alloc(syncAPI));
+		return syncAPI.Initialize(new String(szDatabase), new String(szUserName), new String(szPassword));
+	}
+
+	/// <summary>
+	/// A copy of the string in a new buffer from Module's new, for the caller to delete.
+	/// </summary>
+	public static unsafe sbyte* SystemString_To_NewTCharArray(string pSource)
+	{
+		// A UTF-16 unit takes at most three UTF-8 bytes.
+		int iLength = pSource.Length * 3 + 1;
+		sbyte* sz = (sbyte*)@new((uint)iLength);
+		*sz = 0;
+		SystemString_To_TCharArray(pSource, sz, iLength);
+		return sz;
+	}
+
+	public static System.DateTime SYSTEMTIME_To_SystemDateTime(_SYSTEMTIME st)
+	{
+		return new System.DateTime(st.wYear, st.wMonth, st.wDay, st.wHour, st.wMinute, st.wSecond, st.wMilliseconds);
+	}
+
+	/// <summary>
+	/// The C runtime's start for this module: sets up the module's globals.
+	/// </summary>
+	public static int __crt_dll_initialize()
+	{
+		if (g_tcLastError == null)
+			g_tcLastError = SystemString_To_NewTCharArray(string.Empty);
+		g_iExceptionType = 0;
+		return 1;
+	}
+
+	/// <summary>
+	/// The C runtime's end for this module: releases the module's globals.
+	/// </summary>
+	public static int __crt_dll_terminate()
+	{
+		delete(g_tcLastError);
+		g_tcLastError = null;
+		g_iExceptionType = 0;
+		return 1;
 	}
 }
