@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using Xunit;
 
@@ -14,11 +13,6 @@ public unsafe class BridgeTests
     string PadFile => Path.Combine(dir, "T.PAD");
     string Log => File.ReadAllText(Path.Combine(dir, "sync.log"));
     string ErrorLog => File.ReadAllText(Path.Combine(dir, "error.log"));
-
-    // The test runner loads BradaVex.dll from a shadow copy, away from libwin32stub.so: load that
-    // first from the output folder, so that the library's dllmap finds it by its name.
-    [DllImport("libdl.so.2")] static extern IntPtr dlopen(string file, int mode);
-    static BridgeTests() => dlopen(Path.Combine(Mono.Bin, "libwin32stub.so"), 0x102);
 
     static sbyte* T(string s) => Module.SystemString_To_NewTCharArray(s);
 

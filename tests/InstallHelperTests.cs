@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Xml.Linq;
 using InstallHelper;
@@ -159,15 +158,9 @@ public class InstallHelperTests
         Assert.Single(XDocument.Load(pad).Root.Element("syncSets").Elements());
     }
 
-    [DllImport("libdl.so.2")]
-    static extern IntPtr dlopen(string file, int mode);
-
     [Fact]
     public void PalmUserDataReadsAndSetsTheHandheldUsers()
     {
-        // xunit loads InstallHelper.exe from a shadow copy, without the stand-in beside it: load the
-        // stand-in from the output folder first, so the dllmap's name finds it.
-        dlopen(Path.Combine(Mono.Bin, "libuserdata.so"), 0x102);
         string root = Mono.TempDir();
         File.WriteAllText(Path.Combine(root, "users"), "3 SmithP Pat Smith\n7 LeeC Chris Lee\n");
         Environment.SetEnvironmentVariable("USERDATA_ROOT", root);
