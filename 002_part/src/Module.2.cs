@@ -15,7 +15,6 @@ unsafe partial class Module{
 [DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern CWnd* GetDlgItem(CWnd* p0, int p1);
 [DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void SetWindowText(CWnd* p0, sbyte* p1);
 [DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern int DestroyWindow(CWnd* p0);
-[DllImport("kernel32.dll")] public static extern void Sleep(uint p0);
 [DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void WordArraySetAtGrow(CWordArray* p0, int p1, ushort p2);
 [DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern int DefaultWindowProc(CWnd* p0);
 [DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DialogOnCancel(CDialog* p0);

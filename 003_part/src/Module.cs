@@ -23,7 +23,7 @@ unsafe partial class Module
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int _DllMainCRTStartup(void* p0, uint p1, void* p2);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[DllImport("kernel32.dll")]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	public static extern void Sleep(uint p0);
 

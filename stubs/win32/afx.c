@@ -10,12 +10,23 @@ void *w32_realloc(void *p, size_t n);
 #define P(v) ((void *)(uintptr_t)(v))
 #define I(p) ((uint32_t)(uintptr_t)(p))
 
+/* The first caller's block wins, so every thread sees the same object. */
+static void *once(void **slot, size_t n, void (*init)(void *))
+{
+    void *p = __atomic_load_n(slot, __ATOMIC_ACQUIRE), *fresh;
+    if (p) return p;
+    fresh = w32_malloc(n);
+    if (init) init(fresh);
+    if (__atomic_compare_exchange_n(slot, &p, fresh, 0, __ATOMIC_ACQ_REL, __ATOMIC_ACQUIRE)) return fresh;
+    w32_free(fresh);
+    return p;
+}
+
 /* AFX_MODULE_STATE: +4 current app, +8 instance handle, +12 resource handle. */
 uint32_t *AfxGetModuleState(void)
 {
-    static uint32_t *state;
-    if (!state) state = w32_malloc(64);
-    return state;
+    static void *state;
+    return once(&state, 64, NULL);
 }
 
 /* CWinThread::m_pMainWnd is at +28 of the app. */
@@ -30,9 +41,8 @@ typedef struct { uint32_t mgr; int32_t len, alloc, refs; } CStringData;
 
 void *AfxGetStringManager(void)
 {
-    static uint32_t *mgr;
-    if (!mgr) mgr = w32_malloc(16);
-    return mgr;
+    static void *mgr;
+    return once(&mgr, 16, NULL);
 }
 
 CStringData *AtlStringMgrAllocate(void *mgr, int nChars, int charSize)
@@ -52,10 +62,12 @@ CStringData *AtlStringMgrReallocate(void *mgr, CStringData *d, int nChars, int c
 }
 
 /* The empty string is shared by all: its count starts at 2, so no release frees it. */
+static void nil_init(void *p) { ((CStringData *)p)->mgr = I(AfxGetStringManager()); ((CStringData *)p)->refs = 2; }
+
 CStringData *AtlStringMgrGetNilString(void *mgr)
 {
-    static CStringData *nil;
-    if (!nil) { nil = w32_malloc(sizeof *nil + 2); nil->mgr = I(mgr); nil->refs = 2; }
+    static void *slot;
+    CStringData *nil = once(&slot, sizeof *nil + 2, nil_init);
     __atomic_add_fetch(&nil->refs, 1, __ATOMIC_SEQ_CST);
     return nil;
 }
