@@ -9,6 +9,7 @@ public unsafe class NativeHelperTests
 {
     [DllImport("libwin32stub.so")] static extern void* LoadLibraryA(sbyte* file);
     [DllImport("libwin32stub.so")] static extern void* GetCursor();
+    [DllImport("libwin32stub.so")] static extern int DestroyWindow(void* hwnd);
     [DllImport("libwin32stub.so")] static extern void* CreateWindowExA(int ex, sbyte* cls, sbyte* title, int style, int x, int y, int cx, int cy, void* parent, void* menu, void* inst, void* param);
 
     static byte* New(int n) => (byte*)Module.@new((uint)n);
@@ -250,6 +251,7 @@ public unsafe class NativeHelperTests
         void* hwnd = CreateWindowExA(0, Sz("#32770"), Sz("Sync Status"), 0, 0, 0, 10, 10, null, null, null, null);
         Assert.True(Module.SellazaWndFind(Sz("sync status")) == hwnd);
         Assert.True(Module.SellazaWndFind(Sz("No Such Window")) == null);
+        DestroyWindow(hwnd);
     }
 
     [Fact]
