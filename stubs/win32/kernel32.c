@@ -294,24 +294,3 @@ void *AfxFindStringResourceHandle(unsigned id)
         if (id / 16 + 1 < 4096 && p->data[id / 16 + 1]) return p;
     return NULL;
 }
-
-/* ---- WideCharToMultiByte for the ANSI code pages (0 CP_ACP, 3 CP_THREAD_ACP) ----
-   Here the ANSI code page is single-byte Latin-1; characters beyond it become '?'. Other code
-   pages go on to wchar.c's WideCharToMultiByte. Mapped by <dllentry> for kernel32.dll. */
-int WideCharToMultiByte(uint32_t, uint32_t, const uint16_t *, int, char *, int, const char *, int *);
-
-int w32_WideCharToMultiByte(uint32_t cp, uint32_t flags, const uint16_t *wide, int n, char *out, int cap,
-                            const char *dflt, int *used)
-{
-    if (cp != 0 && cp != 3) return WideCharToMultiByte(cp, flags, wide, n, out, cap, dflt, used);
-    if (!wide || cap < 0) return 0;
-    if (n < 0) for (n = 1; wide[n - 1]; n++) ;
-    if (cap == 0) return n;
-    if (used) *used = 0;
-    /* as on Windows, a buffer too small is filled as far as it goes, and 0 returned */
-    for (int i = 0; i < n && i < cap; i++) {
-        out[i] = wide[i] < 256 ? (char)wide[i] : dflt ? *dflt : '?';
-        if (wide[i] >= 256 && used) *used = 1;
-    }
-    return n > cap ? 0 : n;
-}
