@@ -318,9 +318,10 @@ unsafe partial class Module
         return *(int*)((int)c + 60);
     }
     /// <summary>
-    /// Grows the array to nIndex + 1 when needed (new elements empty), then assigns.
+    /// Grows a CStringArray's or CObArray's element block (data +4, size +8, capacity +12, grow-by
+    /// +16) so that it holds nIndex, keeping the elements; returns the size it had.
     /// </summary>
-    public static unsafe void gnk(CStringArray* c, int nIndex, ATL.a* newElement) {
+    static unsafe int ArraySetSize(void* c, int nIndex) {
         int nSize = *(int*)((int)c + 8);
         if (nIndex >= nSize) {
             if (nIndex >= *(int*)((int)c + 12)) {
@@ -335,10 +336,16 @@ unsafe partial class Module
                 *(int*)((int)c + 4) = pNewData;
                 *(int*)((int)c + 12) = nNewMax;
             }
-            for (int i = nSize; i <= nIndex; i++) {
-                etb((ATL.a*)(*(int*)((int)c + 4) + i * 4));
-            }
             *(int*)((int)c + 8) = nIndex + 1;
+        }
+        return nSize;
+    }
+    /// <summary>
+    /// Grows the array to nIndex + 1 when needed (new elements empty), then assigns.
+    /// </summary>
+    public static unsafe void gnk(CStringArray* c, int nIndex, ATL.a* newElement) {
+        for (int i = ArraySetSize(c, nIndex); i <= nIndex; i++) {
+            etb((ATL.a*)(*(int*)((int)c + 4) + i * 4));
         }
         eur((ATL.a*)(*(int*)((int)c + 4) + nIndex * 4), newElement);
     }
@@ -355,22 +362,7 @@ unsafe partial class Module
         *(int*)((int)c + 12) = 0;
     }
     public static unsafe void gnp(CObArray* c, int nIndex, CObject* newElement) {
-        int nSize = *(int*)((int)c + 8);
-        if (nIndex >= nSize) {
-            if (nIndex >= *(int*)((int)c + 12)) {
-                int nGrowBy = *(int*)((int)c + 16);
-                if (nGrowBy == 0) {
-                    nGrowBy = (nSize / 8 < 4) ? 4 : ((nSize / 8 > 1024) ? 1024 : nSize / 8);
-                }
-                int nNewMax = (nIndex + 1 > *(int*)((int)c + 12) + nGrowBy) ? nIndex + 1 : *(int*)((int)c + 12) + nGrowBy;
-                int pNewData = (int)@new((uint)(nNewMax * 4));
-                memcpy((void*)pNewData, (void*)(*(int*)((int)c + 4)), (uint)(nSize * 4));
-                delete((void*)(*(int*)((int)c + 4)));
-                *(int*)((int)c + 4) = pNewData;
-                *(int*)((int)c + 12) = nNewMax;
-            }
-            *(int*)((int)c + 8) = nIndex + 1;
-        }
+        ArraySetSize(c, nIndex);
         *(int*)(*(int*)((int)c + 4) + nIndex * 4) = (int)newElement;
     }
     /// <summary>
