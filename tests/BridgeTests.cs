@@ -146,7 +146,15 @@ public unsafe class BridgeTests
         Assert.False(Module.UpdateEntity());
         Assert.Equal("Kris", (string)Record("C1").Element("field"));
         Assert.Contains("Record C1 of kind 3 not received: failure 7", ErrorLog);
+
+        // A failed start leaves no record current, so the calls after it change nothing.
+        Assert.True(Module.EditEntity(3, T("C1")));
+        Assert.False(Module.EditEntity(7, T("C1")));
+        Assert.False(Module.UpdateField(Field("FirstName", 2, "Wrong")));
+        Assert.True(Module.AddEntity(3));
         Assert.False(Module.AddEntity(10));
+        Assert.False(Module.UpdateEntity());
+        Assert.Equal("Kris", (string)Record("C1").Element("field"));
 
         // The new record joined the sync set and goes out with the next send.
         Assert.True(Module.BeginSynchronization(T("S1")));

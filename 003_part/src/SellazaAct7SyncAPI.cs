@@ -406,6 +406,7 @@ internal class SellazaAct7SyncAPI
     {
         return this.Call("AddEntity " + eType, () =>
         {
+            this.m_pCurrentEntity = null;
             Act.Devices.Entities.External.EntityType type = this.ToActType(eType);
             if (type == Act.Devices.Entities.External.EntityType.Invalid)
                 throw new ArgumentException("Unknown record kind " + eType);
@@ -425,6 +426,7 @@ internal class SellazaAct7SyncAPI
         string psUniqueId = new String(szUniqueId);
         return this.Call("EditEntity " + eType + " " + psUniqueId, () =>
         {
+            this.m_pCurrentEntity = null;
             this.m_pCurrentEntity = this.Session().GetEntity(this.ToActType(eType), psUniqueId);
             this.m_eEntityType = eType;
             this.m_bAddingRecord = false;
