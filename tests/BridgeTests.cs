@@ -45,7 +45,7 @@ public unsafe class BridgeTests
     static string LastError(out int kind)
     {
         int* k = stackalloc int[1];
-        string text = Text(sz => Module.GetLastACTError((sbyte*)sz, 100, k));
+        string text = Text(sz => Module.GetLastACTError((sbyte*)sz, 300, k));
         kind = *k;
         return text;
     }

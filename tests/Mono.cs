@@ -7,9 +7,20 @@ static class Mono
 {
     public static string Bin => AppDomain.CurrentDomain.BaseDirectory;
 
+    // The test host's HOME and TMPDIR (obj/test.runsettings, written by Tests.csproj) and every
+    // test's folder; removed when the run ends.
+    static readonly string Root = Path.Combine(Bin, "run");
+
+    static Mono()
+    {
+        EventHandler remove = (sender, e) => { if (Directory.Exists(Root)) Directory.Delete(Root, true); };
+        AppDomain.CurrentDomain.DomainUnload += remove;
+        AppDomain.CurrentDomain.ProcessExit += remove;
+    }
+
     public static string TempDir()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "tests-" + Guid.NewGuid().ToString("N"));
+        string dir = Path.Combine(Root, "tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         return dir;
     }
