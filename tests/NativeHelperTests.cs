@@ -169,8 +169,7 @@ public unsafe class NativeHelperTests
     [Fact]
     public void FilesAndSettings()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "nh-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
+        string dir = Mono.TempDir();
         string src = Path.Combine(dir, "a.txt"), dst = Path.Combine(dir, "b.txt");
         File.WriteAllText(src, "one");
         ATL.a* s = Str(src), d = Str(dst);
@@ -218,8 +217,12 @@ public unsafe class NativeHelperTests
     [Fact]
     public void WaitsAndChecks()
     {
+        var watch = System.Diagnostics.Stopwatch.StartNew();
         Module.SellazaPause(1);
+        Assert.True(watch.ElapsedMilliseconds >= 999); // clock counts whole milliseconds
+        watch.Restart();
         Module.SellazaMicroPause(3);
+        Assert.True(watch.ElapsedMilliseconds >= 20);
         Assert.Equal(1, Module.SellazaIsEval(14));
         Assert.Equal(0, Module.SellazaIsEval(2));
 
@@ -276,7 +279,7 @@ public unsafe class NativeHelperTests
         Assert.Equal(12, Module.ewy((CActQuickFileHeader*)Module.exl((CActQuickFiles*)q)));
         Module.exe((CActQuickGroup*)hdr);
 
-        string rc = Path.Combine(Path.GetTempPath(), "nh-" + Guid.NewGuid().ToString("N") + ".rc");
+        string rc = Path.Combine(Mono.TempDir(), "strings.rc");
         File.WriteAllText(rc, "STRINGTABLE\nBEGIN\n  101, \"First \"\"one\"\"\"\n  102, \"Second\"\nEND\n");
         Module.g_hInstResDLL = (HINSTANCE__*)LoadLibraryA(Sz(rc));
         ATL.a* s = Str("");

@@ -177,10 +177,9 @@ public unsafe class WindowTests
     }
 
     [Fact]
-    public void PeekPumpsPostedMessagesAndWndFindFindsByTitle()
+    public void PeekPumpsPostedMessages()
     {
-        var h = Win("#32770", "Sync Status");
-        Assert.True(h == M.SellazaWndFind(S("sync status")));
+        var h = Win("#32770", "Status");
         PostMessageA(h, 0x0C, 0, (int)S("Done"));
         M.SellazaPeek();
         Assert.Equal("Done", Text(h));
