@@ -1,4 +1,4 @@
-/* Stand-in for OLE automation (mapped as oleaut32.dll and ole32.dll) and for the automation servers
+/* Stand-in for OLE automation (mapped as oleaut32.dll) and for the automation servers
    the library's wrappers drive (the CRM's and the mail client's): CoCreateInstance hands out an
    IDispatch that counts its references and records the DISPIDs invoked on it. No server logic runs.
    VARIANT and BSTR as the 32-bit library lays them out: vt at +0, value at +8; a BSTR's length

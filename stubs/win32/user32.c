@@ -94,7 +94,6 @@ int DestroyWindow(void *hwnd)
     return 1;
 }
 
-int IsWindow(void *hwnd) { return obj_get((uintptr_t)hwnd, K_WND) != NULL; }
 int IsWindowEnabled(void *hwnd) { obj *o = obj_get((uintptr_t)hwnd, K_WND); return o && o->enabled; }
 
 int EnableWindow(void *hwnd, int enable)
