@@ -119,6 +119,7 @@ public class InstallHelperTests
         Assert.Equal(new[] { "DATA\\DEMO.PAD", data + "DEMO.PAD", data + "OTHER.PAD" },
             config.Element("databaseMRU").Elements().Select(d => d.Element("fileName").Value));
         Assert.Equal("CHRIS", config.Element("dbDef").Element("userName").Value);
+        Assert.Equal("secret", config.Element("dbDef").Element("password").Value);
         Assert.Equal("Birthday", config.Element("CustomFields").Value.Replace("Date", ""));
         Assert.Equal("true", config.Element("PPCDOHNextContact").Value);
     }

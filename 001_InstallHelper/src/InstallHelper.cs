@@ -61,32 +61,32 @@ namespace InstallHelper
                 // and arguments with no known prefix are ignored.
                 foreach (string sRawArg in args)
                 {
-                    // Every argument is upper-cased before parsing, so the file, user, password,
-                    // directory and ID values are all stored in upper case, and the switches match
-                    // in any case.
+                    // Every argument is upper-cased before parsing, so the file, user, directory
+                    // and ID values are all stored in upper case, and the switches match in any
+                    // case; the password keeps the case it was given in.
                     sArgument = sRawArg.ToUpper();
 
                     if (sArgument.StartsWith("-F"))
                     {
-                        padFile = sArgument.Replace("-F", string.Empty);
+                        padFile = sArgument.Substring(2);
                     }
                     else if (sArgument.StartsWith("-U"))
                     {
-                        userName = sArgument.Replace("-U", string.Empty);
+                        userName = sArgument.Substring(2);
                     }
                     else if (sArgument.StartsWith("-PU"))
                     {
                         // This test must come before the "-P" test, because "-PU..." also starts
                         // with "-P" and would otherwise be stored as the password.
-                        palmUserDirectory = sArgument.Replace("-PU", string.Empty);
+                        palmUserDirectory = sArgument.Substring(3);
                     }
                     else if (sArgument.StartsWith("-P"))
                     {
-                        password = sArgument.Replace("-P", string.Empty);
+                        password = sRawArg.Substring(2);
                     }
                     else if (sArgument.StartsWith("-ID"))
                     {
-                        uniqueID = sArgument.Replace("-ID", string.Empty);
+                        uniqueID = sArgument.Substring(3);
                     }
                     else if (sArgument.StartsWith("-T"))
                     {
@@ -356,9 +356,9 @@ namespace InstallHelper
                 string[] aPads = pads.Split(split);
                 foreach (string s in aPads)
                 {
-                    // The current pad is skipped to avoid a duplicate entry. The comparison is an
-                    // exact, case-sensitive string match against the upper-cased padFile.
-                    if (s != "" && s != padFile)
+                    // The current pad is skipped to avoid a duplicate entry. The comparison ignores
+                    // case, as padFile is upper-cased.
+                    if (s != "" && string.Compare(s, padFile, true) != 0)
                     {
                         DBDef db = new DBDef();
                         db.fileName = s;
