@@ -20,7 +20,7 @@ public unsafe class BridgeTests
     {
         File.WriteAllText(PadFile, @"<pad schema='7.0'>
 <users><user id='U1' name='Chris' password='secret' contact='C1'>
-  <preference name='Sound' value='true' /><preference name='Days' value='14' /><preference name='Rate' value='2.5' /><preference name='Name' value='Ann' />
+  <preference name='Sound' value='true' /><preference name='Days' value='14' /><preference name='Rate' value='2.5' /><preference name='Name' value='Ann' /><preference name='Town' value='Zoë' />
 </user></users>
 <entities>
   <entity type='Contact' id='C1' modified='2026-01-01T00:00:00'><field name='FirstName' type='String'>Chris</field><field name='Phone' type='Phone'>555</field></entity>
@@ -191,6 +191,9 @@ public unsafe class BridgeTests
         Assert.True(Module.GetUserPreferenceInt(T("Days"), &i) && i == 14);
         Assert.True(Module.GetUserPreferenceDouble(T("Rate"), &d) && d == 2.5);
         Assert.Equal("Ann", Text(sz => Module.GetUserPreferenceString(T("Name"), (sbyte*)sz, 100)));
+        // A short buffer gets the whole characters that fit, and the terminator.
+        Assert.Equal("U", Text(sz => Module.GetUserID((sbyte*)sz, 2)));
+        Assert.Equal("Zo", Text(sz => Module.GetUserPreferenceString(T("Town"), (sbyte*)sz, 4)));
         Assert.True(Module.GetUserPreferenceInt(T("None"), &i) && i == 0);
         Assert.Equal("1=Call Completed|2=Meeting Held", Text(sz => Module.GetHistoryTypes((sbyte*)sz, 100)));
     }

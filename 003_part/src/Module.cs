@@ -77,16 +77,16 @@ unsafe partial class Module
 
 			by = 0;
 			// At most iDestLength - 1 characters are copied, so a longer source is cut off; for a
-			// 10-character source and iDestLength 4, four units are copied and then the terminator
-			// is written at index 4.
-			if (by < iDestLength)
+			// 10-character source and iDestLength 4, three units are copied and then the terminator
+			// is written at index 3.
+			if (by < iDestLength - 1)
 			{
 				while (by < iCopyLength)
 				{
 					sz[by] = pSource[by];
 					++by;
 
-					if (by >= iDestLength)
+					if (by >= iDestLength - 1)
 						break;
 				}
 			}
@@ -96,9 +96,10 @@ unsafe partial class Module
 			sz[by] = 0;
 
 			// A character can take up to four UTF-8 bytes, so the converted text can exceed
-			// iDestLength even when the character count fits, and then this call fails and writes
-			// no output.
-			WideCharToMultiByte(CP_UTF8, 0, sz, -1, szDest, iDestLength, null, null);
+			// iDestLength even when the character count fits; then the call fails, and the last
+			// character is dropped until the rest fits.
+			while (WideCharToMultiByte(CP_UTF8, 0, sz, -1, szDest, iDestLength, null, null) == 0 && by > 0)
+				sz[--by] = 0;
 
 			delete(sz);
 
