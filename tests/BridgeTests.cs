@@ -5,7 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Xunit;
 
-// SB-1 to SB-8: the sync bridge through Module's exported functions, called as the sync tool calls
+// The sync bridge through Module's exported functions, called as the sync tool calls
 // them, over a pad file of its own.
 public unsafe class BridgeTests
 {

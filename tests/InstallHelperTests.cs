@@ -6,7 +6,7 @@ using System.Xml.Linq;
 using InstallHelper;
 using Xunit;
 
-// IH-1..IH-6: InstallHelper.exe as the installer runs it (upper-cased arguments, relative paths),
+// InstallHelper.exe as the installer runs it (upper-cased arguments, relative paths),
 // over pad files made here, and PalmUserData over the UserData.dll stand-in.
 public class InstallHelperTests
 {

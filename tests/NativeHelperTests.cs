@@ -3,7 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Xunit;
 
-// Part 002's native helpers (NH-1..NH-5, NH-9), called as the sync tool calls them: on objects from
+// The native helpers, called as the sync tool calls them: on objects from
 // Module's new, so that their 32-bit pointers hold.
 public unsafe class NativeHelperTests
 {

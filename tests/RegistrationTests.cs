@@ -5,7 +5,7 @@ using System.Net;
 using System.Threading.Tasks;
 using Xunit;
 
-// RG-1 and RG-2: Registration.exe as its users run it, against the service stand-in.
+// Registration.exe as its users run it, against the service stand-in.
 public class RegistrationTests
 {
     // A copy of Registration.exe whose config points at the given port, and a HOME of its own

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 using Xunit;
 using M = Module;
 
-// Part 002's dialogs, controls, GDI, automation and handheld jobs (NH-6, NH-7, NH-8), on the
+// The native helpers' dialogs, controls, GDI, automation and handheld calls, on the
 // native stand-in: the test makes the windows and objects the sync tool would make.
 public unsafe class WindowTests
 {

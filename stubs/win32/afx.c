@@ -1,6 +1,6 @@
-/* Stand-in for the MFC library functions part 002 imports (mapped as mfc.dll): the module state,
-   the main window, the string manager that serves CString data blocks, and CWordArray::SetAtGrow.
-   All objects live in the low arena and hold 32-bit pointers, as in the 32-bit library. */
+/* Stand-in for the MFC library functions the native helpers import (mapped as mfc.dll): the module
+   state, the main window, the string manager that serves CString data blocks, and
+   CWordArray::SetAtGrow. All objects live in the low arena and hold 32-bit pointers, as in the 32-bit library. */
 #include <stdint.h>
 #include <string.h>
 

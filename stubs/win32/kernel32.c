@@ -1,5 +1,5 @@
-/* Stand-in for the kernel32 (and oleaut32 date) functions part 002 calls: Sleep, file copy and
-   attributes, file times, ini files, and modules whose string table comes from a resource script
+/* Stand-in for the kernel32 (and oleaut32 date) functions the native helpers call: Sleep, file copy
+   and attributes, file times, ini files, and modules whose string table comes from a resource script
    (lines `<id> "text"`, as in an .rc STRINGTABLE). Handles live in the low arena. */
 #define _GNU_SOURCE
 #include <ctype.h>

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-// The native structs of part 002, as the 32-bit library laid them out: pointers are 4 bytes, and
+// The native helpers' structs, as the 32-bit library laid them out: pointers are 4 bytes, and
 // each size covers the offsets the functions read and write.
 namespace ATL
 {

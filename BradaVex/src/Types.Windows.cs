@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-// Part 002's window, dialog, control, GDI and automation structs, as the 32-bit library laid them
+// The native helpers' window, dialog, control, GDI and automation structs, as the 32-bit library laid them
 // out: pointers and handles are 4 bytes, and each size covers the offsets the functions use.
 
 // Handles: opaque, only passed on.

@@ -1,4 +1,4 @@
-// The native types of the sync bridge's exported functions (part 003).
+// The native types of the sync bridge's exported functions.
 
 /// <summary>
 /// The stored value of a GCHandle, as the int at offset 4 of nogc_syncAPI holds it.

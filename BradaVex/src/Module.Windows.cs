@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 
-// Part 002's imports and compiled helpers for its dialog, control, GDI, automation and handheld
-// jobs, and the sync tool's window globals. The imports are served by the native stand-in
+// The native helpers' imports and compiled helpers for dialogs, controls, GDI, automation and the
+// handheld, and the sync tool's window globals. The imports are served by the native stand-in
 // (stubs/win32).
 unsafe partial class Module
 {

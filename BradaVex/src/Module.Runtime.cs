@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 
-// Part 002's imports and compiled helpers for its string, collection, date, file, setting, wait
-// and error jobs. The imports are served by the native stand-in (stubs/win32) or by libc and libm.
+// The native helpers' imports and compiled helpers for strings, collections, dates, files,
+// settings, waits and errors. The imports are served by the native stand-in (stubs/win32) or by libc and libm.
 unsafe partial class Module
 {
     [DllImport("msvcrt.dll")] public static extern int _ismbcspace(uint p0);
