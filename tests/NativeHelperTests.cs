@@ -19,18 +19,18 @@ public unsafe class NativeHelperTests
         for (int i = 0; i < s.Length; i++) p[i] = (sbyte)s[i];
         return p;
     }
-    static ATL.a* Str(string s) => Module.etz(Module.etb((ATL.a*)New(4)), Sz(s));
-    static string Get(ATL.a* c) => new string((sbyte*)*(int*)c);
-    static int Hdr(ATL.a* c, int off) => *(int*)(*(int*)c - 16 + off);
+    static ATL.CStringT* Str(string s) => Module.etz(Module.etb((ATL.CStringT*)New(4)), Sz(s));
+    static string Get(ATL.CStringT* c) => new string((sbyte*)*(int*)c);
+    static int Hdr(ATL.CStringT* c, int off) => *(int*)(*(int*)c - 16 + off);
 
     [Fact]
     public void Strings()
     {
-        ATL.a* a = Str("Hello");
-        ATL.a* b = Module.etb((ATL.a*)New(4), a);
+        ATL.CStringT* a = Str("Hello");
+        ATL.CStringT* b = Module.etb((ATL.CStringT*)New(4), a);
         Assert.Equal(2, Hdr(a, 12));
         Assert.True(Module.eug(a, b));
-        Module.eui((ATL.d*)b)[0] = (sbyte)'J';
+        Module.eui((ATL.CSimpleStringT*)b)[0] = (sbyte)'J';
         Assert.Equal("Hello", Get(a));
         Assert.Equal("Jello", Get(b));
         Assert.True(Module.euh(a, b));
@@ -40,8 +40,8 @@ public unsafe class NativeHelperTests
         Module.eti(b);
         Assert.Equal(1, Hdr(a, 12));
 
-        ATL.a* c = Str("");
-        Module.eum((ATL.d*)c, Sz("Hel"), 3, Sz("lo!"), 2);
+        ATL.CStringT* c = Str("");
+        Module.eum((ATL.CSimpleStringT*)c, Sz("Hel"), 3, Sz("lo!"), 2);
         Assert.Equal("Hello", Get(c));
         Assert.Equal(3, Module.eze(c, (sbyte)'l'));
         Assert.Equal(-1, Module.eze(c, (sbyte)'z'));
@@ -61,7 +61,7 @@ public unsafe class NativeHelperTests
 
         Assert.Equal("a b", Get(Module.SellazaAllTrim(Str(" \t a b \r\n"))));
         Assert.Equal("", Get(Module.SellazaAllTrim(Str("   "))));
-        Module.fal((ATL.d*)c, 2);
+        Module.fal((ATL.CSimpleStringT*)c, 2);
         Assert.Equal("Wi", Get(c));
     }
 
@@ -71,9 +71,9 @@ public unsafe class NativeHelperTests
     [InlineData(2000, 2100, 3024)]
     public void BufferGrowth(int capacity, int needed, int grown)
     {
-        ATL.a* c = (ATL.a*)New(4);
+        ATL.CStringT* c = (ATL.CStringT*)New(4);
         Module.etb(c, Sz(new string('x', capacity)), capacity, Module.AfxGetStringManager());
-        Module.evf((ATL.d*)c, needed);
+        Module.evf((ATL.CSimpleStringT*)c, needed);
         Assert.Equal(grown, Hdr(c, 8));
         Assert.Equal(new string('x', capacity), Get(c));
     }
@@ -172,7 +172,7 @@ public unsafe class NativeHelperTests
         string dir = Mono.TempDir();
         string src = Path.Combine(dir, "a.txt"), dst = Path.Combine(dir, "b.txt");
         File.WriteAllText(src, "one");
-        ATL.a* s = Str(src), d = Str(dst);
+        ATL.CStringT* s = Str(src), d = Str(dst);
         Assert.False(Module.SellazaCopyFile(Str(src + "x"), d, false, true));
         Assert.Equal(0, Module.SellazaFileExists(d));
         Assert.True(Module.SellazaCopyFile(s, d, false, false));
@@ -199,7 +199,7 @@ public unsafe class NativeHelperTests
         state[1] = (int)app;
         try
         {
-            ATL.a* r = (ATL.a*)New(4);
+            ATL.CStringT* r = (ATL.CStringT*)New(4);
             Assert.Equal("full", Get(Module.SellazaIniGetProfStr(r, Sz("sync"), Sz("MODE"), Sz("x"))));
             Module.SellazaIniPutProfStr(Sz("Sync"), Sz("Last"), Sz("2024"));
             Module.SellazaIniPutProfStr(Sz("New"), Sz("Key"), Sz("v"));
@@ -263,7 +263,7 @@ public unsafe class NativeHelperTests
         Assert.Throws<OutOfMemoryException>(() => Module.ete());
         Assert.Equal(-2147467259, Assert.Throws<COMException>(() => Module.etf(-2147467259)).ErrorCode);
 
-        ATL.ej* tb = (ATL.ej*)New(sizeof(ATL.ej));
+        ATL.CTempBuffer* tb = (ATL.CTempBuffer*)New(sizeof(ATL.CTempBuffer));
         sbyte* p = Module.TempBufferAllocate(tb, 128);
         Assert.True(p == (byte*)tb + 4);
         *(int*)p = -1;
@@ -282,7 +282,7 @@ public unsafe class NativeHelperTests
         string rc = Path.Combine(Mono.TempDir(), "strings.rc");
         File.WriteAllText(rc, "STRINGTABLE\nBEGIN\n  101, \"First \"\"one\"\"\"\n  102, \"Second\"\nEND\n");
         Module.g_hInstResDLL = (HINSTANCE__*)LoadLibraryA(Sz(rc));
-        ATL.a* s = Str("");
+        ATL.CStringT* s = Str("");
         Assert.True(Module.evm(s, (void*)102));
         Assert.Equal("Second", Get(s));
         Assert.Equal(1, Module.evn(s, 101));

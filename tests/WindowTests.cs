@@ -25,8 +25,8 @@ public unsafe class WindowTests
     static byte* New(int n) => (byte*)M.@new((uint)n);
     static sbyte* S(string s) { var p = (sbyte*)New(s.Length + 1); for (int i = 0; i < s.Length; i++) p[i] = (sbyte)s[i]; return p; }
     static ushort* W(string s) { var p = (ushort*)New(2 * s.Length + 2); for (int i = 0; i < s.Length; i++) p[i] = s[i]; return p; }
-    static ATL.a* Str(byte* at, string s) { M.etb((ATL.a*)at); M.eur((ATL.a*)at, S(s)); return (ATL.a*)at; }
-    static string Text(ATL.a* s) => new string((sbyte*)*(int*)s);
+    static ATL.CStringT* Str(byte* at, string s) { M.etb((ATL.CStringT*)at); M.eur((ATL.CStringT*)at, S(s)); return (ATL.CStringT*)at; }
+    static string Text(ATL.CStringT* s) => new string((sbyte*)*(int*)s);
     static HWND__* Win(string cls, string title, HWND__* parent = null, int id = 0, void* obj = null) =>
         CreateWindowExA(0, S(cls), S(title), (parent != null ? 0x40000000u : 0) | 0x10000000u, 0, 0, 300, 200, parent, (void*)id, null, obj);
     static string Text(HWND__* h) { var b = stackalloc sbyte[256]; GetWindowTextA(h, b, 256); return new string(b); }
@@ -67,8 +67,8 @@ public unsafe class WindowTests
         Win("Static", "Contacts", h, 1312);
         Str(d + 124, ""); Str(d + 128, "old");
         M.DownloadStatBoxDoDataExchange((DlgDLStatBox*)d, Dx(d, 1));
-        Assert.Equal("3 of 10", Text((ATL.a*)(d + 124)));
-        Assert.Equal("Contacts", Text((ATL.a*)(d + 128)));
+        Assert.Equal("3 of 10", Text((ATL.CStringT*)(d + 124)));
+        Assert.Equal("Contacts", Text((ATL.CStringT*)(d + 128)));
 
         M.SellazaAbortProcess = 0;
         M.DownloadStatBoxOnCancel((DlgDLStatBox*)d);
@@ -108,7 +108,7 @@ public unsafe class WindowTests
         M.fww(list, 1);
         Str(cl + 116, "");
         M.fvq((ClistDlg*)cl);
-        Assert.Equal("Beta", Text((ATL.a*)(cl + 116)));
+        Assert.Equal("Beta", Text((ATL.CStringT*)(cl + 116)));
         Assert.Equal(0, stub_window_state(hl, 'v'));
     }
 

@@ -43,7 +43,7 @@ unsafe partial class Module
     public static HINSTANCE__* g_hInstResDLL;
 
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe ATL.d* etc(ATL.d* c, ATL.IAtlStringMgr* pStringMgr) {
+    public static unsafe ATL.CSimpleStringT* etc(ATL.CSimpleStringT* c, ATL.IAtlStringMgr* pStringMgr) {
         *((int*)c) = (int)((int)(AtlStringMgrGetNilString(pStringMgr)) + 16);
         return c;
     }
@@ -52,7 +52,7 @@ unsafe partial class Module
     /// nLength characters are copied and terminated.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe ATL.d* etc(ATL.d* c, sbyte* pch, int nLength, ATL.IAtlStringMgr* pStringMgr) {
+    public static unsafe ATL.CSimpleStringT* etc(ATL.CSimpleStringT* c, sbyte* pch, int nLength, ATL.IAtlStringMgr* pStringMgr) {
         if (pch == null && nLength != 0) {
             etf(-2147024809);
         }
@@ -91,7 +91,7 @@ unsafe partial class Module
             AtlStringMgrFree((ATL.IAtlStringMgr*)(*(int*)pData), pData);
         }
     }
-    public static unsafe void euo(ATL.d* c, sbyte* pszSrc, int nLength) {
+    public static unsafe void euo(ATL.CSimpleStringT* c, sbyte* pszSrc, int nLength) {
         evk(c, pszSrc, nLength);
     }
     public static unsafe int eus(ushort* pszSrc) {
@@ -107,7 +107,7 @@ unsafe partial class Module
     /// An empty string stays as it is; a locked one is cut to length 0; otherwise the data is
     /// released and the shared empty string taken.
     /// </summary>
-    public static unsafe void eux(ATL.d* c) {
+    public static unsafe void eux(ATL.CSimpleStringT* c) {
         ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)c) - 16);
         if (*(int*)((int)i + 4) == 0) {
             return;
@@ -123,7 +123,7 @@ unsafe partial class Module
     /// <summary>
     /// A length below 0 or above the capacity throws an invalid-argument error.
     /// </summary>
-    public static unsafe void euy(ATL.d* c, int nLength) {
+    public static unsafe void euy(ATL.CSimpleStringT* c, int nLength) {
         ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)c) - 16);
         if (nLength < 0 || nLength > *(int*)((int)i + 8)) {
             etf(-2147024809);
@@ -134,7 +134,7 @@ unsafe partial class Module
     /// <summary>
     /// Copies shared data into a block of its own with capacity nLength, keeping the length.
     /// </summary>
-    public static unsafe void euz(ATL.d* c, int nLength) {
+    public static unsafe void euz(ATL.CSimpleStringT* c, int nLength) {
         ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)c) - 16);
         int k = *(int*)((int)i + 4);
         ATL.CStringData* j = AtlStringMgrAllocate((ATL.IAtlStringMgr*)(*(int*)i), nLength, 1);
@@ -146,7 +146,7 @@ unsafe partial class Module
         eth(i);
         *((int*)c) = (int)((int)j + 16);
     }
-    public static unsafe void evh(ATL.d* c, int nLength) {
+    public static unsafe void evh(ATL.CSimpleStringT* c, int nLength) {
         ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)c) - 16);
         if (*(int*)((int)i + 8) >= nLength || nLength <= 0) {
             ete();
@@ -161,7 +161,7 @@ unsafe partial class Module
     /// Assignment shares the source's data; locked data or another string manager copies it.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe ATL.d* evj(ATL.d* c, ATL.d* strSrc) {
+    public static unsafe ATL.CSimpleStringT* evj(ATL.CSimpleStringT* c, ATL.CSimpleStringT* strSrc) {
         ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)strSrc) - 16);
         ATL.CStringData* j = (ATL.CStringData*)((int)(*(int*)c) - 16);
         if (i != j) {
@@ -178,7 +178,7 @@ unsafe partial class Module
     /// <summary>
     /// A source inside this string's own buffer is moved, not copied, so it may overlap.
     /// </summary>
-    public static unsafe void evk(ATL.d* c, sbyte* pszSrc, int nLength) {
+    public static unsafe void evk(ATL.CSimpleStringT* c, sbyte* pszSrc, int nLength) {
         if (nLength == 0) {
             eux(c);
             return;
@@ -224,7 +224,7 @@ unsafe partial class Module
     /// <summary>
     /// Left trim: the leading whitespace run is moved out with the terminator.
     /// </summary>
-    public static unsafe ATL.a* ezg(ATL.a* c) {
+    public static unsafe ATL.CStringT* ezg(ATL.CStringT* c) {
         sbyte* psz = (sbyte*)(*(int*)c);
         while (_ismbcspace((uint)(*psz)) != 0) {
             psz = (sbyte*)(_mbsinc((byte*)psz));
@@ -232,9 +232,9 @@ unsafe partial class Module
         if ((int)psz != *(int*)c) {
             int iFirst = (int)psz - *(int*)c;
             int k = *(int*)((int)(*(int*)c) - 12);
-            sbyte* pszBuffer = evf((ATL.d*)c, k);
+            sbyte* pszBuffer = evf((ATL.CSimpleStringT*)c, k);
             memmove((void*)pszBuffer, (void*)((int)pszBuffer + iFirst), (uint)(k - iFirst + 1));
-            euy((ATL.d*)c, k - iFirst);
+            euy((ATL.CSimpleStringT*)c, k - iFirst);
         }
         return c;
     }
@@ -294,11 +294,11 @@ unsafe partial class Module
     /// <summary>
     /// Reads the entry from the app's profile (ini) file into the returned string.
     /// </summary>
-    public static unsafe void fvx(ATL.a* c, sbyte* section, sbyte* key, sbyte* dflt) {
+    public static unsafe void fvx(ATL.CStringT* c, sbyte* section, sbyte* key, sbyte* dflt) {
         int pApp = *(int*)((int)AfxGetModuleState() + 4);
         etb(c);
-        GetPrivateProfileStringA(section, key, dflt, evf((ATL.d*)c, 4096), 4096U, (sbyte*)(*(int*)(pApp + 112)));
-        fal((ATL.d*)c, -1);
+        GetPrivateProfileStringA(section, key, dflt, evf((ATL.CSimpleStringT*)c, 4096), 4096U, (sbyte*)(*(int*)(pApp + 112)));
+        fal((ATL.CSimpleStringT*)c, -1);
     }
     public static unsafe int fwa(sbyte* section, sbyte* key, sbyte* value) {
         int pApp = *(int*)((int)AfxGetModuleState() + 4);
@@ -343,18 +343,18 @@ unsafe partial class Module
     /// <summary>
     /// Grows the array to nIndex + 1 when needed (new elements empty), then assigns.
     /// </summary>
-    public static unsafe void gnk(CStringArray* c, int nIndex, ATL.a* newElement) {
+    public static unsafe void gnk(CStringArray* c, int nIndex, ATL.CStringT* newElement) {
         for (int i = ArraySetSize(c, nIndex); i <= nIndex; i++) {
-            etb((ATL.a*)(*(int*)((int)c + 4) + i * 4));
+            etb((ATL.CStringT*)(*(int*)((int)c + 4) + i * 4));
         }
-        eur((ATL.a*)(*(int*)((int)c + 4) + nIndex * 4), newElement);
+        eur((ATL.CStringT*)(*(int*)((int)c + 4) + nIndex * 4), newElement);
     }
     /// <summary>
     /// Releases every element, then the element block.
     /// </summary>
     public static unsafe void gnl(CStringArray* c) {
         for (int i = 0; i < *(int*)((int)c + 8); i++) {
-            eti((ATL.a*)(*(int*)((int)c + 4) + i * 4));
+            eti((ATL.CStringT*)(*(int*)((int)c + 4) + i * 4));
         }
         delete((void*)(*(int*)((int)c + 4)));
         *(int*)((int)c + 4) = 0;
@@ -377,7 +377,7 @@ unsafe partial class Module
     /// <summary>
     /// The value slot of key, added empty when the key is new.
     /// </summary>
-    public static unsafe ATL.a* goe(CMapStringToString* c, sbyte* key) {
+    public static unsafe ATL.CStringT* goe(CMapStringToString* c, sbyte* key) {
         uint nHash = 0;
         for (sbyte* p = key; *p != 0; p++) {
             nHash = (nHash << 5) + nHash + (uint)(byte)(*p);
@@ -388,18 +388,18 @@ unsafe partial class Module
         }
         int* pBucket = (int*)(*(int*)((int)c + 4) + (int)(nHash % (uint)nSize) * 4);
         for (int pAssoc = *pBucket; pAssoc != 0; pAssoc = *(int*)pAssoc) {
-            if (*(uint*)(pAssoc + 4) == nHash && eug((ATL.a*)(pAssoc + 8), key)) {
-                return (ATL.a*)(pAssoc + 12);
+            if (*(uint*)(pAssoc + 4) == nHash && eug((ATL.CStringT*)(pAssoc + 8), key)) {
+                return (ATL.CStringT*)(pAssoc + 12);
             }
         }
         int pNew = (int)@new(16U);
         *(int*)pNew = *pBucket;
         *(uint*)(pNew + 4) = nHash;
-        etz(etb((ATL.a*)(pNew + 8)), key);
-        etb((ATL.a*)(pNew + 12));
+        etz(etb((ATL.CStringT*)(pNew + 8)), key);
+        etb((ATL.CStringT*)(pNew + 12));
         *pBucket = pNew;
         *(int*)((int)c + 12) += 1;
-        return (ATL.a*)(pNew + 12);
+        return (ATL.CStringT*)(pNew + 12);
     }
     /// <summary>
     /// 1 when the path names an existing file that is not a directory.
@@ -412,7 +412,7 @@ unsafe partial class Module
     /// Compares the last write times: 1 when the second file is newer than the first, -1 when
     /// older, 0 when the same or either cannot be read.
     /// </summary>
-    public static unsafe int SellazaCompareFileTime(ATL.a* csFile1, ATL.a* csFile2) {
+    public static unsafe int SellazaCompareFileTime(ATL.CStringT* csFile1, ATL.CStringT* csFile2) {
         int* d1 = stackalloc int[9];
         int* d2 = stackalloc int[9];
         if (GetFileAttributesExA((sbyte*)(*(int*)csFile1), 0, d1) == 0 || GetFileAttributesExA((sbyte*)(*(int*)csFile2), 0, d2) == 0) {

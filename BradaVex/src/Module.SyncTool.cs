@@ -18,14 +18,14 @@ unsafe partial class Module{
 [DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void WordArraySetAtGrow(CWordArray* p0, int p1, ushort p2);
 [DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern int DefaultWindowProc(CWnd* p0);
 [DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DialogOnCancel(CDialog* p0);
-[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DDX_Text(CDataExchange* p0, int p1, ATL.a* p2);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DDX_Text(CDataExchange* p0, int p1, ATL.CStringT* p2);
 [DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DialogOnOk(CDialog* p0);
 [DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DDX_Control(CDataExchange* p0, int p1, CWnd* p2);
 [DllImport("gdi32.dll")] public static extern HFONT__* CreateFontA(int p0, int p1, int p2, int p3, int p4, uint p5, uint p6, uint p7, uint p8, uint p9, uint p10, uint p11, uint p12, sbyte* p13);
 [DllImport("user32.dll")] public static extern int DestroyIcon(HICON__* p0);
 [DllImport("user32.dll")] public static extern HICON__* LoadIconA(HINSTANCE__* p0, sbyte* p1);
 [DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void WindowOnDestroy(CWnd* p0);
-[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DDV_MaxChars(CDataExchange* p0, ATL.a* p1, int p2);
+[DllImport("mfc.dll"), SuppressUnmanagedCodeSecurity] public static extern void DDV_MaxChars(CDataExchange* p0, ATL.CStringT* p1, int p2);
 
 public static void SellazaMicroPause(ushort hundredths)
 {
@@ -80,17 +80,17 @@ return (HWND__*)*(int*)((byte*)AfxGetMainWnd() + 28);
 return ((HWND__*)0);
 }
 
-public static int SellazaFileExists(ATL.a* csFileName){
+public static int SellazaFileExists(ATL.CStringT* csFileName){
 return SellazaIsFile((sbyte*)*(int*)csFileName);
 }
 
-public static int CompareNoCase(ATL.a* pstr1, ATL.a* pstr2){
+public static int CompareNoCase(ATL.CStringT* pstr1, ATL.CStringT* pstr2){
 var c = (byte*)*(int*)pstr2;
 return _mbsicmp((byte*)*(int*)pstr1, c);
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
-public static bool SellazaCopyFile(ATL.a* csSource, ATL.a* csDest, [MarshalAs(UnmanagedType.U1)] bool bCopyIfNewer, [MarshalAs(UnmanagedType.U1)] bool bAlwaysCopy)
+public static bool SellazaCopyFile(ATL.CStringT* csSource, ATL.CStringT* csDest, [MarshalAs(UnmanagedType.U1)] bool bCopyIfNewer, [MarshalAs(UnmanagedType.U1)] bool bAlwaysCopy)
 {
 if (SellazaIsFile((sbyte*)*(int*)csSource) == 0) {
 return false;
@@ -159,8 +159,8 @@ public static void DelayBoxDoDataExchange(DlgDelayBox* c, CDataExchange* pDX){
 
 public static void DownloadStatBoxDoDataExchange(DlgDLStatBox* c, CDataExchange* pDX){
 var c1 = (DlgDLStatBox*)c;
-DDX_Text(pDX, 1313, (ATL.a*)((byte*)c1 + 124));
-DDX_Text(pDX, 1312, (ATL.a*)((byte*)c1 + 128));
+DDX_Text(pDX, 1313, (ATL.CStringT*)((byte*)c1 + 124));
+DDX_Text(pDX, 1312, (ATL.CStringT*)((byte*)c1 + 128));
 }
 
 public static void DownloadStatBoxOnCancel(DlgDLStatBox* c){
@@ -227,32 +227,32 @@ var c1 = (CEdit*)c;
 return SendMessageA((HWND__*)*(int*)((byte*)c1 + 28), 186, 0, 0);
 }
 
-public static void TempBufferDestructor(ATL.ej* c){
-var c1 = (ATL.ej*)c;
+public static void TempBufferDestructor(ATL.CTempBuffer* c){
+var c1 = (ATL.CTempBuffer*)c;
 // Only a pointer that differs from the inline storage came from malloc and may be freed.
 if ((byte*)*(int*)c1 != ((byte*)c1 + 4)) {
-TempBufferFreeHeap((ATL.ej*)c1);
+TempBufferFreeHeap((ATL.CTempBuffer*)c1);
 }
 }
 
-public static sbyte* TempBufferAllocate(ATL.ej* c, uint nBytes){
-var c1 = (ATL.ej*)c;
+public static sbyte* TempBufferAllocate(ATL.CTempBuffer* c, uint nBytes){
+var c1 = (ATL.CTempBuffer*)c;
 // Requests of up to 128 bytes use the inline storage at offset 4, and nothing is allocated. Larger
 // requests go to the heap.
 if (nBytes <= 128) {
 *(int*)c1 = (int)((byte*)c1 + 4);
 }
 else {
-TempBufferAllocateHeap((ATL.ej*)c1, nBytes);
+TempBufferAllocateHeap((ATL.CTempBuffer*)c1, nBytes);
 }
 return (sbyte*)*(int*)c1;
 }
 
-public static void TempBufferFreeHeap(ATL.ej* c){
+public static void TempBufferFreeHeap(ATL.CTempBuffer* c){
 free((void*)*(int*)c);
 }
 
-public static void TempBufferAllocateHeap(ATL.ej* c, uint nBytes){
+public static void TempBufferAllocateHeap(ATL.CTempBuffer* c, uint nBytes){
 var sbytePtr = (sbyte*)malloc(nBytes);
 // On a failed malloc, the error handler runs before the pointer would be stored.
 if (sbytePtr == null) {
@@ -265,9 +265,9 @@ public static void StatBoxDoDataExchange(StatBox* c, CDataExchange* pDX){
 var c1 = (StatBox*)c;
 DDX_Control(pDX, 1049, (CWnd*)((byte*)c1 + 124));
 var c2 = (StatBox*)((byte*)c1 + 204);
-DDX_Text(pDX, 1048, (ATL.a*)c2);
+DDX_Text(pDX, 1048, (ATL.CStringT*)c2);
 // The status text is limited to 80 characters when data is exchanged.
-DDV_MaxChars(pDX, (ATL.a*)c2, 80);
+DDV_MaxChars(pDX, (ATL.CStringT*)c2, 80);
 }
 
 public static int StatBoxOnNcActivate(StatBox* c, int bActive){

@@ -141,10 +141,10 @@ unsafe partial class Module
     /// <summary>
     /// The string is sized to the entry's length, filled, then recounted up to its terminator.
     /// </summary>
-    public static void hjt(CListBox* c, int nIndex, ATL.a* rString) {
+    public static void hjt(CListBox* c, int nIndex, ATL.CStringT* rString) {
         HWND__* hWnd = (HWND__*)(*(int*)((int)c + 28));
-        SendMessageA(hWnd, (uint)393, (uint)nIndex, (int)fak((ATL.d*)rString, SendMessageA(hWnd, (uint)394, (uint)nIndex, (int)0)));
-        fal((ATL.d*)rString, -1);
+        SendMessageA(hWnd, (uint)393, (uint)nIndex, (int)fak((ATL.CSimpleStringT*)rString, SendMessageA(hWnd, (uint)394, (uint)nIndex, (int)0)));
+        fal((ATL.CSimpleStringT*)rString, -1);
     }
     [System.Runtime.CompilerServices.SpecialName]
     public static COleDispatchDriver* gmr(COleDispatchDriver* c) {

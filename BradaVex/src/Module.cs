@@ -18,12 +18,12 @@ internal partial class Module {
         gmj((COleDispatchDriver*)c, 215, 1, 0, 0, 0);
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe ATL.a* etb(ATL.a* c, ATL.a* strSrc) {
-        etc((ATL.d*)c, (ATL.d*)strSrc);
+    public static unsafe ATL.CStringT* etb(ATL.CStringT* c, ATL.CStringT* strSrc) {
+        etc((ATL.CSimpleStringT*)c, (ATL.CSimpleStringT*)strSrc);
         return c;
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe ATL.d* etc(ATL.d* c, ATL.d* strSrc) {
+    public static unsafe ATL.CSimpleStringT* etc(ATL.CSimpleStringT* c, ATL.CSimpleStringT* strSrc) {
         // Character data starts 16 bytes after its header. Reference count, capacity and length
         // are read from that header at offsets 12, 8 and 4.
         ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)strSrc) - 16);
@@ -43,15 +43,15 @@ internal partial class Module {
         }
         AfxThrowOleException(hr);
     }
-    public static unsafe void etg(ATL.d* c) {
+    public static unsafe void etg(ATL.CSimpleStringT* c) {
         eth((ATL.CStringData*)((int)(*(int*)c) - 16));
     }
-    public static unsafe void eti(ATL.a* c) {
+    public static unsafe void eti(ATL.CStringT* c) {
         eth((ATL.CStringData*)((int)(*(int*)c) - 16));
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe ATL.a* etb(ATL.a* c) {
-        etc((ATL.d*)c, AfxGetStringManager());
+    public static unsafe ATL.CStringT* etb(ATL.CStringT* c) {
+        etc((ATL.CSimpleStringT*)c, AfxGetStringManager());
         return c;
     }
     public static unsafe void etj(COleDispatchDriver* c) {
@@ -74,37 +74,37 @@ internal partial class Module {
         ful();
         return gmo((CWinApp*)c);
     }
-    public static unsafe ATL.a* etz(ATL.a* c, sbyte* pszSrc) {
-        euk((ATL.d*)c, pszSrc);
+    public static unsafe ATL.CStringT* etz(ATL.CStringT* c, sbyte* pszSrc) {
+        euk((ATL.CSimpleStringT*)c, pszSrc);
         return c;
     }
     [System.Runtime.CompilerServices.SpecialName]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    public static unsafe bool eug(ATL.a* str1, ATL.a* str2) {
+    public static unsafe bool eug(ATL.CStringT* str1, ATL.CStringT* str2) {
         int i = *(int*)str2;
         return (int)(_mbscmp((byte*)(*(int*)str1), (byte*)i)) == 0;
     }
     [System.Runtime.CompilerServices.SpecialName]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    public static unsafe bool eug(ATL.a* str1, sbyte* psz2) {
+    public static unsafe bool eug(ATL.CStringT* str1, sbyte* psz2) {
         return (int)(_mbscmp((byte*)(*(int*)str1), (byte*)psz2)) == 0;
     }
     [System.Runtime.CompilerServices.SpecialName]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    public static unsafe bool euh(ATL.a* str1, ATL.a* str2) {
+    public static unsafe bool euh(ATL.CStringT* str1, ATL.CStringT* str2) {
         int i = *(int*)str2;
         return (uint)(((int)(_mbscmp((byte*)(*(int*)str1), (byte*)i)) != 0) ? 1 : 0) != 0;
     }
     [System.Runtime.CompilerServices.SpecialName]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    public static unsafe bool euh(ATL.a* str1, sbyte* psz2) {
+    public static unsafe bool euh(ATL.CStringT* str1, sbyte* psz2) {
         return (uint)(((int)(_mbscmp((byte*)(*(int*)str1), (byte*)psz2)) != 0) ? 1 : 0) != 0;
     }
     /// <summary>
     /// Copy-on-write: if the data is shared, it is copied at its current length before a writable
     /// pointer is handed out.
     /// </summary>
-    public static unsafe sbyte* eui(ATL.d* c) {
+    public static unsafe sbyte* eui(ATL.CSimpleStringT* c) {
         ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)c) - 16);
         if (*(int*)((int)i + 12) > 1) {
             euz(c, *(int*)((int)i + 4));
@@ -112,28 +112,28 @@ internal partial class Module {
         return (sbyte*)(*(int*)c);
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe ATL.a* etb(ATL.a* c, ATL.IAtlStringMgr* pStringMgr) {
-        etc((ATL.d*)c, (ATL.IAtlStringMgr*)pStringMgr);
+    public static unsafe ATL.CStringT* etb(ATL.CStringT* c, ATL.IAtlStringMgr* pStringMgr) {
+        etc((ATL.CSimpleStringT*)c, (ATL.IAtlStringMgr*)pStringMgr);
         return c;
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe ATL.a* etb(ATL.a* c, sbyte* pch, int nLength, ATL.IAtlStringMgr* pStringMgr) {
-        etc((ATL.d*)c, (sbyte*)pch, nLength, (ATL.IAtlStringMgr*)pStringMgr);
+    public static unsafe ATL.CStringT* etb(ATL.CStringT* c, sbyte* pch, int nLength, ATL.IAtlStringMgr* pStringMgr) {
+        etc((ATL.CSimpleStringT*)c, (sbyte*)pch, nLength, (ATL.IAtlStringMgr*)pStringMgr);
         return c;
     }
     /// <summary>
     /// A null format throws an invalid-argument OLE exception. The length is measured first, the
     /// buffer is sized to it, and then the stored length is set to exactly that count.
     /// </summary>
-    public static unsafe void euj(ATL.a* c, sbyte* pszFormat, sbyte* args) {
+    public static unsafe void euj(ATL.CStringT* c, sbyte* pszFormat, sbyte* args) {
         if (pszFormat == null) {
             etf(-2147024809);
         }
         int i = _vscprintf((sbyte*)pszFormat, args);
-        vsprintf((sbyte*)(evf((ATL.d*)c, i)), (sbyte*)pszFormat, args);
-        euy((ATL.d*)c, i);
+        vsprintf((sbyte*)(evf((ATL.CSimpleStringT*)c, i)), (sbyte*)pszFormat, args);
+        euy((ATL.CSimpleStringT*)c, i);
     }
-    public static unsafe ATL.d* euk(ATL.d* c, sbyte* pszSrc) {
+    public static unsafe ATL.CSimpleStringT* euk(ATL.CSimpleStringT* c, sbyte* pszSrc) {
         euo(c, pszSrc, eva(pszSrc));
         return c;
     }
@@ -141,7 +141,7 @@ internal partial class Module {
     /// The result length is nLength1 + nLength2. Neither part needs a terminator because exactly
     /// those byte counts are copied.
     /// </summary>
-    public static unsafe void eum(ATL.d* strResult, sbyte* psz1, int nLength1, sbyte* psz2, int nLength2) {
+    public static unsafe void eum(ATL.CSimpleStringT* strResult, sbyte* psz1, int nLength1, sbyte* psz2, int nLength2) {
         sbyte* pchBuffer = null;
         int i = nLength1 + nLength2;
         pchBuffer = evf(strResult, i);
@@ -152,7 +152,7 @@ internal partial class Module {
     public static unsafe int eun(sbyte* psz) {
         return (psz != null) ? ((int)(strlen((sbyte*)psz))) : 0;
     }
-    public static unsafe void euo(ATL.d* c, sbyte* pszSrc) {
+    public static unsafe void euo(ATL.CSimpleStringT* c, sbyte* pszSrc) {
         euo(c, pszSrc, eva(pszSrc));
     }
     public static unsafe void euq(CObject* c, CArchive* ar) {
@@ -162,13 +162,13 @@ internal partial class Module {
     /// buffer of the measured length.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe ATL.a* eur(ATL.a* c, ushort* pszSrc) {
+    public static unsafe ATL.CStringT* eur(ATL.CStringT* c, ushort* pszSrc) {
         int i = (pszSrc != null) ? eus((ushort*)pszSrc) : 0;
         if (i > 0) {
-            euw(evf((ATL.d*)c, i), i, (ushort*)pszSrc, -1);
-            euy((ATL.d*)c, i);
+            euw(evf((ATL.CSimpleStringT*)c, i), i, (ushort*)pszSrc, -1);
+            euy((ATL.CSimpleStringT*)c, i);
         } else {
-            eux((ATL.d*)c);
+            eux((ATL.CSimpleStringT*)c);
         }
         return c;
     }
@@ -183,7 +183,7 @@ internal partial class Module {
     /// (capacity - nLength) is negative when either the data is shared or the capacity is too
     /// small, so a single sign test covers both cases.
     /// </summary>
-    public static unsafe sbyte* evf(ATL.d* c, int nLength) {
+    public static unsafe sbyte* evf(ATL.CSimpleStringT* c, int nLength) {
         ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)c) - 16);
         if ((((1 - *(int*)((int)i + 12)) | (*(int*)((int)i + 8) - nLength)) < 0)) {
             evg(c, nLength);
@@ -194,7 +194,7 @@ internal partial class Module {
     /// The new size is never below the current length. Shared data is copied rather than grown in
     /// place, so other holders of that data keep their contents.
     /// </summary>
-    public static unsafe void evg(ATL.d* c, int nLength) {
+    public static unsafe void evg(ATL.CSimpleStringT* c, int nLength) {
         ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)c) - 16);
         int k = *(int*)((int)i + 4);
         if (k > nLength) {
@@ -218,28 +218,28 @@ internal partial class Module {
         }
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe ATL.a* eur(ATL.a* c, sbyte* pszSrc) {
-        evj((ATL.d*)c, (sbyte*)pszSrc);
+    public static unsafe ATL.CStringT* eur(ATL.CStringT* c, sbyte* pszSrc) {
+        evj((ATL.CSimpleStringT*)c, (sbyte*)pszSrc);
         return c;
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe ATL.d* evj(ATL.d* c, sbyte* pszSrc) {
+    public static unsafe ATL.CSimpleStringT* evj(ATL.CSimpleStringT* c, sbyte* pszSrc) {
         evk(c, (sbyte*)pszSrc, eva((sbyte*)pszSrc));
         return c;
     }
-    public static unsafe void evk(ATL.d* c, sbyte* pszSrc) {
+    public static unsafe void evk(ATL.CSimpleStringT* c, sbyte* pszSrc) {
         evk(c, (sbyte*)pszSrc, eva((sbyte*)pszSrc));
     }
-    public static unsafe sbyte* evl(ATL.d* c) {
+    public static unsafe sbyte* evl(ATL.CSimpleStringT* c) {
         return (sbyte*)(*(int*)c);
     }
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe ATL.a* eur(ATL.a* c, ATL.a* strSrc) {
-        evj((ATL.d*)c, (ATL.d*)strSrc);
+    public static unsafe ATL.CStringT* eur(ATL.CStringT* c, ATL.CStringT* strSrc) {
+        evj((ATL.CSimpleStringT*)c, (ATL.CSimpleStringT*)strSrc);
         return c;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    public static unsafe bool evm(ATL.a* c, void* pv) {
+    public static unsafe bool evm(ATL.CStringT* c, void* pv) {
         bool i = false;
         // A non-null pointer whose upper 16 bits are zero is treated as a resource ID, not text.
         // For example (void*)101 loads string 101. Returns true only in that case.
@@ -249,11 +249,11 @@ internal partial class Module {
         }
         return i;
     }
-    public static unsafe int evn(ATL.a* c, uint nID) {
+    public static unsafe int evn(ATL.CStringT* c, uint nID) {
         HINSTANCE__* hInstance = AfxFindStringResourceHandle((uint)nID);
         return (hInstance != null) ? evn(c, (HINSTANCE__*)hInstance, (uint)nID) : 0;
     }
-    public static unsafe int evn(ATL.a* c, HINSTANCE__* hInstance, uint nID) {
+    public static unsafe int evn(ATL.CStringT* c, HINSTANCE__* hInstance, uint nID) {
         ATL.ATLSTRINGRESOURCEIMAGE* src = evo(hInstance, nID);
         if (src == null) {
             return 0;
@@ -262,8 +262,8 @@ internal partial class Module {
         // characters. They are converted into this narrow string. Returns 1 on success and 0 when
         // the block is not found.
         int i = eus((ushort*)((nint)src + 2), *(ushort*)(src));
-        euw(evf((ATL.d*)c, i), i, (ushort*)((nint)src + 2), *(ushort*)(src));
-        euy((ATL.d*)c, i);
+        euw(evf((ATL.CSimpleStringT*)c, i), i, (ushort*)((nint)src + 2), *(ushort*)(src));
+        euy((ATL.CSimpleStringT*)c, i);
         return 1;
     }
     /// <summary>
@@ -278,19 +278,19 @@ internal partial class Module {
     /// Bounds-checked element access: an index outside 0..count-1 throws. Elements are 4 bytes
     /// apart from the data pointer at offset 4.
     /// </summary>
-    public static unsafe ATL.a* evr(CStringArray* c, int nIndex) {
+    public static unsafe ATL.CStringT* evr(CStringArray* c, int nIndex) {
         if ((nIndex >= 0) && (nIndex < *(int*)((int)c + 8))) {
-            return (ATL.a*)((int)(nIndex * 4) + *(int*)((int)c + 4));
+            return (ATL.CStringT*)((int)(nIndex * 4) + *(int*)((int)c + 4));
         }
         AfxThrowInvalidArgException();
-        return (ATL.a*)0;
+        return (ATL.CStringT*)0;
     }
     /// <summary>
     /// Appends at index count and returns that index, the position of the new element.
     /// </summary>
-    public static unsafe int evs(CStringArray* c, ATL.a* newElement) {
+    public static unsafe int evs(CStringArray* c, ATL.CStringT* newElement) {
         int i = *(int*)((int)c + 8);
-        gnk(c, i, (ATL.a*)newElement);
+        gnk(c, i, (ATL.CStringT*)newElement);
         return i;
     }
     [System.Runtime.CompilerServices.SpecialName]
@@ -366,7 +366,7 @@ internal partial class Module {
     /// Returns the byte offset of the last occurrence of ch, or -1. The search is multibyte-aware,
     /// so a trail byte equal to ch is not matched.
     /// </summary>
-    public static unsafe int eze(ATL.a* c, sbyte ch) {
+    public static unsafe int eze(ATL.CStringT* c, sbyte ch) {
         byte* pch = _mbsrchr((byte*)(*(int*)c), (byte)ch);
         return (pch != null) ? (int)(((long)(pch)) - ((long)(*(int*)c))) : -1;
     }
@@ -379,7 +379,7 @@ internal partial class Module {
         gnt(*(int*)((int)AfxGetModuleState() + 4));
     }
     public static unsafe void ezp(CMapStringToString* c, sbyte* key, sbyte* newValue) {
-        evj((ATL.d*)goe(c, (sbyte*)key), (sbyte*)newValue);
+        evj((ATL.CSimpleStringT*)goe(c, (sbyte*)key), (sbyte*)newValue);
     }
     /// <summary>
     /// Returns the data slot at offset 8 of the current node and moves the position to the next
@@ -493,7 +493,7 @@ internal partial class Module {
     /// <summary>
     /// The length is fixed at nLength straight away, so the caller has to fill every character.
     /// </summary>
-    public static unsafe sbyte* fak(ATL.d* c, int nLength) {
+    public static unsafe sbyte* fak(ATL.CSimpleStringT* c, int nLength) {
         sbyte* psz = evf(c, nLength);
         euy(c, nLength);
         return psz;
@@ -501,7 +501,7 @@ internal partial class Module {
     /// <summary>
     /// -1 means the length is recounted up to the first zero byte in the buffer.
     /// </summary>
-    public static unsafe void fal(ATL.d* c, int nNewLength) {
+    public static unsafe void fal(ATL.CSimpleStringT* c, int nNewLength) {
         if (nNewLength == -1) {
             nNewLength = eva((sbyte*)(*(int*)c));
         }
@@ -599,10 +599,10 @@ internal partial class Module {
     }
     public static unsafe void fvq(ClistDlg* c) {
         CListBox* pList = (CListBox*)(hjb((CWnd*)c, (uint)1209));
-        hjt(pList, fwv(pList), (ATL.a*)((nint)c + 116));
+        hjt(pList, fwv(pList), (ATL.CStringT*)((nint)c + 116));
         hjs((CDialog*)c, 0);
     }
-    public static unsafe ATL.a* SellazaIniGetProfStr(ATL.a* c, sbyte* section, sbyte* key, sbyte* dflt) {
+    public static unsafe ATL.CStringT* SellazaIniGetProfStr(ATL.CStringT* c, sbyte* section, sbyte* key, sbyte* dflt) {
         fvx(c, (sbyte*)section, (sbyte*)key, (sbyte*)dflt);
         return c;
     }
@@ -718,7 +718,7 @@ internal partial class Module {
     /// whitespace and is cleared by any other character, so only a run reaching the end is cut. "ab
     /// " keeps length 2. An all-blank string becomes empty.
     /// </summary>
-    public static unsafe ATL.a* gdf(ATL.a* c) {
+    public static unsafe ATL.CStringT* gdf(ATL.CStringT* c) {
         sbyte* psz = null;
         sbyte* pszSource = (sbyte*)(*(int*)c);
         while (*pszSource != 0) {
@@ -733,8 +733,8 @@ internal partial class Module {
         }
         if (psz != null) {
             int i = ((int)psz) - (*(int*)c);
-            evf((ATL.d*)c, i);
-            euy((ATL.d*)c, i);
+            evf((ATL.CSimpleStringT*)c, i);
+            euy((ATL.CSimpleStringT*)c, i);
         }
         return c;
     }
@@ -790,7 +790,7 @@ internal partial class Module {
     /// The right trim runs first, then ezg on the same string. The argument is modified in place
     /// and returned.
     /// </summary>
-    public static unsafe ATL.a* SellazaAllTrim(ATL.a* fld) {
+    public static unsafe ATL.CStringT* SellazaAllTrim(ATL.CStringT* fld) {
         gdf(fld);
         ezg(fld);
         return fld;

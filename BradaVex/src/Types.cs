@@ -5,9 +5,9 @@ using System.Runtime.InteropServices;
 namespace ATL
 {
     /// <summary>CString: the 32-bit address of its characters, 16 bytes after a CStringData.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct a { }
-    /// <summary>CSimpleStringT, the base of CString: the same 4 bytes.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct d { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CStringT { }
+    /// <summary>The base of CString: the same 4 bytes.</summary>
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CSimpleStringT { }
     /// <summary>+0 string manager, +4 length, +8 capacity, +12 reference count (negative: locked).</summary>
     [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CStringData { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct IAtlStringMgr { }
@@ -18,8 +18,8 @@ namespace ATL
     /// <summary>A 64-bit time_t.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CTime { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CComBSTR { }
-    /// <summary>TempBuffer: +0 the buffer in use, +4 128 bytes of inline storage.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 132)] internal struct ej { }
+    /// <summary>+0 the buffer in use, +4 128 bytes of inline storage.</summary>
+    [StructLayout(LayoutKind.Sequential, Size = 132)] internal struct CTempBuffer { }
 }
 
 /// <summary>+4 current app, +8 instance handle, +12 resource handle.</summary>

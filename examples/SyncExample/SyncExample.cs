@@ -18,7 +18,7 @@ unsafe static class SyncExample
 
     static sbyte* Text(string s) => Module.SystemString_To_NewTCharArray(s);
 
-    static ATL.a* CString(string s) => Module.etz(Module.etb((ATL.a*)Module.@new(4)), Text(s));
+    static ATL.CStringT* CString(string s) => Module.etz(Module.etb((ATL.CStringT*)Module.@new(4)), Text(s));
 
     static string Read(sbyte* sz) => new string(sz);
 
@@ -76,14 +76,14 @@ unsafe static class SyncExample
 
         Console.WriteLine("EndSynchronization: " + Module.EndSynchronization());
 
-        ATL.a* csPad = Module.SellazaAllTrim(CString("  " + pad + " \r\n"));
+        ATL.CStringT* csPad = Module.SellazaAllTrim(CString("  " + pad + " \r\n"));
         Console.WriteLine("pad exists: " + Module.SellazaFileExists(csPad) + ", CRC of its path: " + Module.SellazaCrc(Text(pad)));
 
         // The log view shows the sync log in its edit control.
         byte* pLogView = (byte*)Module.@new(124);
         HWND__* hDlg = CreateWindowExA(0, Text("#32770"), Text("Log"), 0x10000000, 0, 0, 300, 200, null, null, null, pLogView);
         CreateWindowExA(0, Text("Edit"), Text(""), 0x50000000, 0, 0, 300, 200, hDlg, (void*)1528, null, null);
-        *(ATL.a*)(pLogView + 112) = *CString(File.ReadAllText("sync.log"));
+        *(ATL.CStringT*)(pLogView + 112) = *CString(File.ReadAllText("sync.log"));
         Module.LogViewShowText((LogView*)pLogView);
         Console.WriteLine("log view lines: " + Module.EditGetLineCount((CEdit*)Module.GetDlgItem((CWnd*)pLogView, 1528)));
 
