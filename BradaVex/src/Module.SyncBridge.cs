@@ -141,8 +141,7 @@ unsafe partial class Module
 			if (gch.Target != null)
 			{
 				// Dispose of the managed memory
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				((SellazaAct7SyncAPI)gch2.Target).Shutdown();
+				((SellazaAct7SyncAPI)gch.Target).Shutdown();
 
 				// Each pointer is reset to null after delete so that a second Shutdown call does
 				// not free it twice.
@@ -175,10 +174,9 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 				// The set id is read as a null-terminated narrow string, so szSyncSetId must not
 				// be null and must be terminated.
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).BeginSynchronization(new String(szSyncSetId));
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).BeginSynchronization(new String(szSyncSetId));
 			}
 		}
 
@@ -197,8 +195,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).EndSynchronization();
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).EndSynchronization();
 			}
 		}
 
@@ -218,8 +215,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).FailEntityReceive(iFailType);
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).FailEntityReceive(iFailType);
 			}
 		}
 
@@ -238,8 +234,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).GetNextField(ppField);
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).GetNextField(ppField);
 			}
 		}
 
@@ -258,8 +253,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).FreeField(ppField);
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).FreeField(ppField);
 			}
 		}
 
@@ -278,8 +272,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).AddEntity(eType);
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).AddEntity(eType);
 			}
 		}
 
@@ -298,10 +291,9 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 				// The unique id pointer is passed on unchanged; its reading is left to
 				// SellazaAct7SyncAPI.
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).EditEntity(eType, szUniqueId);
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).EditEntity(eType, szUniqueId);
 			}
 		}
 
@@ -320,8 +312,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).DeleteEntity(eType, szUniqueId);
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).DeleteEntity(eType, szUniqueId);
 			}
 		}
 
@@ -340,8 +331,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).UpdateField(pField);
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).UpdateField(pField);
 			}
 		}
 
@@ -360,8 +350,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).UpdateEntity();
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).UpdateEntity();
 			}
 		}
 
@@ -393,8 +382,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).SendingIsDone();
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).SendingIsDone();
 			}
 		}
 
@@ -414,8 +402,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				pField = ((SellazaAct7SyncAPI)gch2.Target).GetField(new String(szFieldName));
+				pField = ((SellazaAct7SyncAPI)gch.Target).GetField(new String(szFieldName));
 			}
 		}
 
@@ -434,8 +421,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).RecreateSyncDevice();
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).RecreateSyncDevice();
 			}
 		}
 
@@ -454,8 +440,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).HasDatabaseChanged();
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).HasDatabaseChanged();
 			}
 		}
 
@@ -471,8 +456,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				string szTempResult = ((SellazaAct7SyncAPI)gch2.Target).GetUserID();
+				string szTempResult = ((SellazaAct7SyncAPI)gch.Target).GetUserID();
 				// A null user id leaves szResult untouched and returns false; an empty string
 				// still counts as success.
 				if (szTempResult != null)
@@ -498,8 +482,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				bReturn = ((SellazaAct7SyncAPI)gch2.Target).CheckExpirationDate();
+				bReturn = ((SellazaAct7SyncAPI)gch.Target).CheckExpirationDate();
 			}
 		}
 
@@ -515,8 +498,7 @@ unsafe partial class Module
 			GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
 			if (gch.Target != null)
 			{
-				GCHandle gch2 = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4)));
-				string szTempResult = ((SellazaAct7SyncAPI)gch2.Target).GetMyRecordID();
+				string szTempResult = ((SellazaAct7SyncAPI)gch.Target).GetMyRecordID();
 				if (szTempResult != null)
 				{
 					SystemString_To_TCharArray(szTempResult, szResult, iLength);
@@ -621,8 +603,7 @@ unsafe partial class Module
 				// The time is converted before the sync object is resolved, so a conversion
 				// failure leaves the stored sync time unchanged.
 				System.DateTime d = SYSTEMTIME_To_SystemDateTime(dtTime);
-				SellazaAct7SyncAPI m = (SellazaAct7SyncAPI)GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4))).Target;
-				m.SetLastSyncTime(d);
+				((SellazaAct7SyncAPI)GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)nogc_syncAPI + 4))).Target).SetLastSyncTime(d);
 				bReturn = true;
 			}
 		}
@@ -734,11 +715,7 @@ unsafe partial class Module
 	/// </summary>
 	public static unsafe SellazaAct7SyncAPI ToSyncAPI(GcRoot* bp)
 	{
-		GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)bp));
-
-		SellazaAct7SyncAPI m = (SellazaAct7SyncAPI)gch.Target;
-
-		return m;
+		return (SellazaAct7SyncAPI)GCHandle.FromIntPtr(new IntPtr(*(int*)bp)).Target;
 	}
 
 	/// <summary>
@@ -747,11 +724,7 @@ unsafe partial class Module
 	/// </summary>
 	public static unsafe SellazaAct7SyncAPI DereferenceSyncAPI(GcRoot* bp)
 	{
-		GCHandle gch = GCHandle.FromIntPtr(new IntPtr(*(int*)bp));
-
-		SellazaAct7SyncAPI m = (SellazaAct7SyncAPI)gch.Target;
-
-		return m;
+		return (SellazaAct7SyncAPI)GCHandle.FromIntPtr(new IntPtr(*(int*)bp)).Target;
 	}
 
 	// The sync tool's hold on its session: a native block whose int at offset 4 holds the GCHandle of

@@ -116,8 +116,7 @@ internal class SellazaAct7SyncAPI
     {
         // This is the local clock of the machine running this code, not a time read from the
         // database.
-        DateTime time = DateTime.Now;
-        return time;
+        return DateTime.Now;
     }
 
     public bool GetSendMode()
@@ -233,7 +232,7 @@ internal class SellazaAct7SyncAPI
     {
         // Logging counts as on only when the path pointer is non-null and the path holds at least
         // one character.
-        return (((Module.g_tcLogPath != null) && (Module.strlen(Module.g_tcLogPath) > 0)) ? true : false);
+        return (Module.g_tcLogPath != null) && (Module.strlen(Module.g_tcLogPath) > 0);
     }
 
     /// <summary>
