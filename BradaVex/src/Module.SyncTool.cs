@@ -50,12 +50,12 @@ public static void SellazaPause(ushort seconds)
 {
 // The deadline is in clock() ticks and assumes 1000 ticks per second, so 3 seconds is 3000 ticks
 // past now. A zero value skips the loop.
-var pause1 = clock() + (seconds * 1000);
-if (pause1 > clock()) {
+var deadline = clock() + (seconds * 1000);
+if (deadline > clock()) {
 do {
 SellazaPeek();
 Sleep(10);
-} while (pause1 > clock());
+} while (deadline > clock());
 }
 }
 
@@ -85,8 +85,7 @@ return SellazaIsFile((sbyte*)*(int*)csFileName);
 }
 
 public static int CompareNoCase(ATL.CStringT* pstr1, ATL.CStringT* pstr2){
-var c = (byte*)*(int*)pstr2;
-return _mbsicmp((byte*)*(int*)pstr1, c);
+return _mbsicmp((byte*)*(int*)pstr1, (byte*)*(int*)pstr2);
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
@@ -139,10 +138,9 @@ if (pbIsHH != null) {
 }
 
 public static int WordArrayAdd(CWordArray* c, ushort newElement){
-var c1 = (CWordArray*)c;
 // The count is read before growing, so the value returned is the index of the new element.
-var num = *(int*)((byte*)c1 + 8);
-WordArraySetAtGrow((CWordArray*)c1, *(int*)((byte*)c1 + 8), newElement);
+var num = *(int*)((byte*)c + 8);
+WordArraySetAtGrow(c, *(int*)((byte*)c + 8), newElement);
 return num;
 }
 
@@ -150,46 +148,41 @@ public static void SelectPartnershipDoDataExchange(CDlgActLinkSelectPartnership*
 }
 
 public static int FontCreateFont(CFont* c, int nHeight, int nWidth, int nEscapement, int nOrientation, int nWeight, byte bItalic, byte bUnderline, byte cStrikeOut, byte nCharSet, byte nOutPrecision, byte nClipPrecision, byte nQuality, byte nPitchAndFamily, sbyte* lpszFacename){
-var c1 = (CFont*)c;
-return GdiObjectAttach((CGdiObject*)c1, (void*)CreateFontA(nHeight, nWidth, nEscapement, nOrientation, nWeight, bItalic, bUnderline, cStrikeOut, nCharSet, nOutPrecision, nClipPrecision, nQuality, nPitchAndFamily, lpszFacename));
+return GdiObjectAttach((CGdiObject*)c, (void*)CreateFontA(nHeight, nWidth, nEscapement, nOrientation, nWeight, bItalic, bUnderline, cStrikeOut, nCharSet, nOutPrecision, nClipPrecision, nQuality, nPitchAndFamily, lpszFacename));
 }
 
 public static void DelayBoxDoDataExchange(DlgDelayBox* c, CDataExchange* pDX){
 }
 
 public static void DownloadStatBoxDoDataExchange(DlgDLStatBox* c, CDataExchange* pDX){
-var c1 = (DlgDLStatBox*)c;
-DDX_Text(pDX, 1313, (ATL.CStringT*)((byte*)c1 + 124));
-DDX_Text(pDX, 1312, (ATL.CStringT*)((byte*)c1 + 128));
+DDX_Text(pDX, 1313, (ATL.CStringT*)((byte*)c + 124));
+DDX_Text(pDX, 1312, (ATL.CStringT*)((byte*)c + 128));
 }
 
 public static void DownloadStatBoxOnCancel(DlgDLStatBox* c){
-var c1 = c;
 // The abort flag is set before the dialog closes, so loops that pump messages can see it and stop.
 SellazaAbortProcess = 1;
 etv(1);
-DialogOnCancel((CDialog*)c1);
+DialogOnCancel((CDialog*)c);
 }
 
 public static int DownloadStatBoxDestroyWindow(DlgDLStatBox* c){
-var c1 = c;
 // Each icon handle is zeroed after DestroyIcon so a later destroy does not release it twice.
-DestroyIcon((HICON__*)*(int*)((byte*)c1 + 144));
-*(int*)((byte*)c1 + 144) = 0;
-DestroyIcon((HICON__*)*(int*)((byte*)c1 + 148));
-*(int*)((byte*)c1 + 148) = 0;
-return DestroyWindow((CWnd*)c1);
+DestroyIcon((HICON__*)*(int*)((byte*)c + 144));
+*(int*)((byte*)c + 144) = 0;
+DestroyIcon((HICON__*)*(int*)((byte*)c + 148));
+*(int*)((byte*)c + 148) = 0;
+return DestroyWindow((CWnd*)c);
 }
 
 public static HDC__* DcGetSafeHdc(CDC* c){
-var c1 = (CDC*)c;
 int num;
 // A null CDC yields a null handle instead of dereferencing.
-if (c1 == null) {
+if (c == null) {
 num = 0;
 }
 else {
-num = *(int*)((byte*)c1 + 4);
+num = *(int*)((byte*)c + 4);
 };
 return (HDC__*)num;
 }
@@ -201,51 +194,44 @@ return LoadIconA((HINSTANCE__*)*(int*)((byte*)AfxGetModuleState() + 12), (sbyte*
 }
 
 public static void ErrorDialogDestructor(DlgError* c){
-var c1 = c;
-fub((SellazaDialog*)c1);
+fub((SellazaDialog*)c);
 }
 
 public static void LogViewDoDataExchange(LogView* c, CDataExchange* pDX){
-var c1 = (LogView*)c;
-*(int*)((byte*)c1 + 120) = 0;
+*(int*)((byte*)c + 120) = 0;
 }
 
 public static void LogViewOnOk(LogView* c){
-var c1 = c;
 // Logging to the view stops before the dialog closes.
 bSellazaLogViewEnabled = 0;
-DialogOnOk((CDialog*)c1);
+DialogOnOk((CDialog*)c);
 }
 
 public static void LogViewShowText(LogView* c){
-var c1 = (LogView*)c;
-SetWindowText(GetDlgItem((CWnd*)c1, 1528), (sbyte*)*(int*)((byte*)c1 + 112));
+SetWindowText(GetDlgItem((CWnd*)c, 1528), (sbyte*)*(int*)((byte*)c + 112));
 }
 
 public static int EditGetLineCount(CEdit* c){
-var c1 = (CEdit*)c;
-return SendMessageA((HWND__*)*(int*)((byte*)c1 + 28), 186, 0, 0);
+return SendMessageA((HWND__*)*(int*)((byte*)c + 28), 186, 0, 0);
 }
 
 public static void TempBufferDestructor(ATL.CTempBuffer* c){
-var c1 = (ATL.CTempBuffer*)c;
 // Only a pointer that differs from the inline storage came from malloc and may be freed.
-if ((byte*)*(int*)c1 != ((byte*)c1 + 4)) {
-TempBufferFreeHeap((ATL.CTempBuffer*)c1);
+if ((byte*)*(int*)c != ((byte*)c + 4)) {
+TempBufferFreeHeap(c);
 }
 }
 
 public static sbyte* TempBufferAllocate(ATL.CTempBuffer* c, uint nBytes){
-var c1 = (ATL.CTempBuffer*)c;
 // Requests of up to 128 bytes use the inline storage at offset 4, and nothing is allocated. Larger
 // requests go to the heap.
 if (nBytes <= 128) {
-*(int*)c1 = (int)((byte*)c1 + 4);
+*(int*)c = (int)((byte*)c + 4);
 }
 else {
-TempBufferAllocateHeap((ATL.CTempBuffer*)c1, nBytes);
+TempBufferAllocateHeap(c, nBytes);
 }
-return (sbyte*)*(int*)c1;
+return (sbyte*)*(int*)c;
 }
 
 public static void TempBufferFreeHeap(ATL.CTempBuffer* c){
@@ -253,21 +239,20 @@ free((void*)*(int*)c);
 }
 
 public static void TempBufferAllocateHeap(ATL.CTempBuffer* c, uint nBytes){
-var sbytePtr = (sbyte*)malloc(nBytes);
+var pBuffer = (sbyte*)malloc(nBytes);
 // On a failed malloc, the error handler runs before the pointer would be stored.
-if (sbytePtr == null) {
+if (pBuffer == null) {
 etf(-2147024882);
 }
-*(int*)c = (int)sbytePtr;
+*(int*)c = (int)pBuffer;
 }
 
 public static void StatBoxDoDataExchange(StatBox* c, CDataExchange* pDX){
-var c1 = (StatBox*)c;
-DDX_Control(pDX, 1049, (CWnd*)((byte*)c1 + 124));
-var c2 = (StatBox*)((byte*)c1 + 204);
-DDX_Text(pDX, 1048, (ATL.CStringT*)c2);
+DDX_Control(pDX, 1049, (CWnd*)((byte*)c + 124));
+var csStatus = (ATL.CStringT*)((byte*)c + 204);
+DDX_Text(pDX, 1048, csStatus);
 // The status text is limited to 80 characters when data is exchanged.
-DDV_MaxChars(pDX, (ATL.CStringT*)c2, 80);
+DDV_MaxChars(pDX, csStatus, 80);
 }
 
 public static int StatBoxOnNcActivate(StatBox* c, int bActive){
@@ -280,23 +265,20 @@ SellazaAbortProcess = 1;
 }
 
 public static void StatBoxOnDestroy(StatBox* c){
-var c1 = (StatBox*)c;
 // The focus window is cleared so nothing keeps the handle of a destroyed window.
 SellazaFocusWindow = 0;
-WindowOnDestroy((CWnd*)c1);
+WindowOnDestroy((CWnd*)c);
 }
 
 public static void StatBoxOnShowWindow(StatBox* c, int bShow, uint nStatus){
-var c1 = (StatBox*)c;
 // In silent mode, the default show processing is skipped and the focus window is not recorded.
 if (bSellazaSilentMode == 0) {
-DefaultWindowProc((CWnd*)c1);
-SellazaFocusWindow = *(int*)((byte*)c1 + 28);
+DefaultWindowProc((CWnd*)c);
+SellazaFocusWindow = *(int*)((byte*)c + 28);
 }
 }
 
 public static void StatBoxDestructor(StatBox* c){
-var c1 = (StatBox*)c;
-fub((SellazaDialog*)c1);
+fub((SellazaDialog*)c);
 }
 }
