@@ -82,23 +82,23 @@ internal partial class Module {
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public static unsafe bool eug(ATL.CStringT* str1, ATL.CStringT* str2) {
         int i = *(int*)str2;
-        return (int)(_mbscmp((byte*)(*(int*)str1), (byte*)i)) == 0;
+        return _mbscmp((byte*)(*(int*)str1), (byte*)i) == 0;
     }
     [System.Runtime.CompilerServices.SpecialName]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public static unsafe bool eug(ATL.CStringT* str1, sbyte* psz2) {
-        return (int)(_mbscmp((byte*)(*(int*)str1), (byte*)psz2)) == 0;
+        return _mbscmp((byte*)(*(int*)str1), (byte*)psz2) == 0;
     }
     [System.Runtime.CompilerServices.SpecialName]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public static unsafe bool euh(ATL.CStringT* str1, ATL.CStringT* str2) {
         int i = *(int*)str2;
-        return (uint)(((int)(_mbscmp((byte*)(*(int*)str1), (byte*)i)) != 0) ? 1 : 0) != 0;
+        return _mbscmp((byte*)(*(int*)str1), (byte*)i) != 0;
     }
     [System.Runtime.CompilerServices.SpecialName]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public static unsafe bool euh(ATL.CStringT* str1, sbyte* psz2) {
-        return (uint)(((int)(_mbscmp((byte*)(*(int*)str1), (byte*)psz2)) != 0) ? 1 : 0) != 0;
+        return _mbscmp((byte*)(*(int*)str1), (byte*)psz2) != 0;
     }
     /// <summary>
     /// Copy-on-write: if the data is shared, it is copied at its current length before a writable
@@ -113,12 +113,12 @@ internal partial class Module {
     }
     [System.Runtime.CompilerServices.SpecialName]
     public static unsafe ATL.CStringT* etb(ATL.CStringT* c, ATL.IAtlStringMgr* pStringMgr) {
-        etc((ATL.CSimpleStringT*)c, (ATL.IAtlStringMgr*)pStringMgr);
+        etc((ATL.CSimpleStringT*)c, pStringMgr);
         return c;
     }
     [System.Runtime.CompilerServices.SpecialName]
     public static unsafe ATL.CStringT* etb(ATL.CStringT* c, sbyte* pch, int nLength, ATL.IAtlStringMgr* pStringMgr) {
-        etc((ATL.CSimpleStringT*)c, (sbyte*)pch, nLength, (ATL.IAtlStringMgr*)pStringMgr);
+        etc((ATL.CSimpleStringT*)c, pch, nLength, pStringMgr);
         return c;
     }
     /// <summary>
@@ -129,8 +129,8 @@ internal partial class Module {
         if (pszFormat == null) {
             etf(-2147024809);
         }
-        int i = _vscprintf((sbyte*)pszFormat, args);
-        vsprintf((sbyte*)(evf((ATL.CSimpleStringT*)c, i)), (sbyte*)pszFormat, args);
+        int i = _vscprintf(pszFormat, args);
+        vsprintf(evf((ATL.CSimpleStringT*)c, i), pszFormat, args);
         euy((ATL.CSimpleStringT*)c, i);
     }
     public static unsafe ATL.CSimpleStringT* euk(ATL.CSimpleStringT* c, sbyte* pszSrc) {
@@ -150,7 +150,7 @@ internal partial class Module {
         euy(strResult, i);
     }
     public static unsafe int eun(sbyte* psz) {
-        return (psz != null) ? ((int)(strlen((sbyte*)psz))) : 0;
+        return (psz != null) ? (int)strlen(psz) : 0;
     }
     public static unsafe void euo(ATL.CSimpleStringT* c, sbyte* pszSrc) {
         euo(c, pszSrc, eva(pszSrc));
@@ -163,9 +163,9 @@ internal partial class Module {
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName]
     public static unsafe ATL.CStringT* eur(ATL.CStringT* c, ushort* pszSrc) {
-        int i = (pszSrc != null) ? eus((ushort*)pszSrc) : 0;
+        int i = (pszSrc != null) ? eus(pszSrc) : 0;
         if (i > 0) {
-            euw(evf((ATL.CSimpleStringT*)c, i), i, (ushort*)pszSrc, -1);
+            euw(evf((ATL.CSimpleStringT*)c, i), i, pszSrc, -1);
             euy((ATL.CSimpleStringT*)c, i);
         } else {
             eux((ATL.CSimpleStringT*)c);
@@ -176,7 +176,7 @@ internal partial class Module {
         return 3U;
     }
     public static unsafe int eva(sbyte* psz) {
-        return (psz != null) ? ((int)(strlen((sbyte*)psz))) : 0;
+        return (psz != null) ? (int)strlen(psz) : 0;
     }
     /// <summary>
     /// Returns a writable buffer of at least nLength characters. The OR of (1 - refcount) and
@@ -219,16 +219,16 @@ internal partial class Module {
     }
     [System.Runtime.CompilerServices.SpecialName]
     public static unsafe ATL.CStringT* eur(ATL.CStringT* c, sbyte* pszSrc) {
-        evj((ATL.CSimpleStringT*)c, (sbyte*)pszSrc);
+        evj((ATL.CSimpleStringT*)c, pszSrc);
         return c;
     }
     [System.Runtime.CompilerServices.SpecialName]
     public static unsafe ATL.CSimpleStringT* evj(ATL.CSimpleStringT* c, sbyte* pszSrc) {
-        evk(c, (sbyte*)pszSrc, eva((sbyte*)pszSrc));
+        evk(c, pszSrc, eva(pszSrc));
         return c;
     }
     public static unsafe void evk(ATL.CSimpleStringT* c, sbyte* pszSrc) {
-        evk(c, (sbyte*)pszSrc, eva((sbyte*)pszSrc));
+        evk(c, pszSrc, eva(pszSrc));
     }
     public static unsafe sbyte* evl(ATL.CSimpleStringT* c) {
         return (sbyte*)(*(int*)c);
@@ -250,8 +250,8 @@ internal partial class Module {
         return i;
     }
     public static unsafe int evn(ATL.CStringT* c, uint nID) {
-        HINSTANCE__* hInstance = AfxFindStringResourceHandle((uint)nID);
-        return (hInstance != null) ? evn(c, (HINSTANCE__*)hInstance, (uint)nID) : 0;
+        HINSTANCE__* hInstance = AfxFindStringResourceHandle(nID);
+        return (hInstance != null) ? evn(c, hInstance, nID) : 0;
     }
     public static unsafe int evn(ATL.CStringT* c, HINSTANCE__* hInstance, uint nID) {
         ATL.ATLSTRINGRESOURCEIMAGE* src = evo(hInstance, nID);
@@ -271,8 +271,8 @@ internal partial class Module {
     /// looked up in block 7. Resource type 6 is the string table.
     /// </summary>
     public static unsafe ATL.ATLSTRINGRESOURCEIMAGE* evo(HINSTANCE__* hInstance, uint id) {
-        HRSRC__* hrsrc = FindResourceA((HINSTANCE__*)hInstance, (sbyte*)(((ushort)((id / 16U) + 1U))), 6);
-        return (hrsrc != null) ? evp((HINSTANCE__*)hInstance, (HRSRC__*)hrsrc, id) : null;
+        HRSRC__* hrsrc = FindResourceA(hInstance, (sbyte*)(((ushort)((id / 16U) + 1U))), 6);
+        return (hrsrc != null) ? evp(hInstance, hrsrc, id) : null;
     }
     /// <summary>
     /// Bounds-checked element access: an index outside 0..count-1 throws. Elements are 4 bytes
@@ -290,7 +290,7 @@ internal partial class Module {
     /// </summary>
     public static unsafe int evs(CStringArray* c, ATL.CStringT* newElement) {
         int i = *(int*)((int)c + 8);
-        gnk(c, i, (ATL.CStringT*)newElement);
+        gnk(c, i, newElement);
         return i;
     }
     [System.Runtime.CompilerServices.SpecialName]
@@ -372,14 +372,14 @@ internal partial class Module {
     }
     public static unsafe int ezm(CObArray* c, CObject* newElement) {
         int i = *(int*)((int)c + 8);
-        gnp(c, i, (CObject*)newElement);
+        gnp(c, i, newElement);
         return i;
     }
     public static unsafe void ezo(CWaitCursor* c) {
         gnt(*(int*)((int)AfxGetModuleState() + 4));
     }
     public static unsafe void ezp(CMapStringToString* c, sbyte* key, sbyte* newValue) {
-        evj((ATL.CSimpleStringT*)goe(c, (sbyte*)key), (sbyte*)newValue);
+        evj((ATL.CSimpleStringT*)goe(c, key), newValue);
     }
     /// <summary>
     /// Returns the data slot at offset 8 of the current node and moves the position to the next
@@ -430,14 +430,14 @@ internal partial class Module {
         *((short*)((nint)st + 10)) = (short)(*(int*)((int)pTM + 4));
         *((short*)((nint)st + 12)) = (short)(*(int*)((int)pTM));
         *((short*)((nint)st + 14)) = 0;
-        return (uint)(1) != 0;
+        return true;
     }
     [System.Runtime.CompilerServices.SpecialName]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public static unsafe bool fac(ATL.COleDateTime* c, ATL.COleDateTime* date) {
         if ((*(int*)((int)c + 8) == 0 && 0 == *(int*)((int)date + 8))) {
             int i;
-            if (ezv((double)(*(double*)c)) < ezv((double)(*(double*)date))) {
+            if (ezv(*(double*)c) < ezv(*(double*)date)) {
                 i = 1;
             } else {
                 i = 0;
@@ -469,7 +469,7 @@ internal partial class Module {
     public static unsafe bool fae(ATL.COleDateTime* c, ATL.COleDateTime* date) {
         if ((*(int*)((int)c + 8) == 0 && 0 == *(int*)((int)date + 8))) {
             int i;
-            if (ezv((double)(*(double*)c)) > ezv((double)(*(double*)date))) {
+            if (ezv(*(double*)c) > ezv(*(double*)date)) {
                 i = 1;
             } else {
                 i = 0;
@@ -516,10 +516,10 @@ internal partial class Module {
         delete(p);
     }
     public static unsafe void ftd(CWnd* c) {
-        EnableWindow((HWND__*)(*(int*)((int)c + 28)), (int)1);
+        EnableWindow((HWND__*)(*(int*)((int)c + 28)), 1);
     }
     public static unsafe void fte(CWnd* c) {
-        EnableWindow((HWND__*)(*(int*)((int)c + 28)), (int)0);
+        EnableWindow((HWND__*)(*(int*)((int)c + 28)), 0);
     }
     public static unsafe void ftf(CWnd* c, CDataExchange* pDX) {
     }
@@ -531,10 +531,10 @@ internal partial class Module {
     /// </summary>
     public static unsafe int fth(CBitmap* c, uint nIDResource) {
         HINSTANCE__* hInstance = (HINSTANCE__*)(*(int*)((int)AfxGetModuleState() + 12));
-        return hib((CGdiObject*)c, (HGDIOBJ__*)(LoadBitmapA((HINSTANCE__*)hInstance, (sbyte*)(((ushort)nIDResource)))));
+        return hib((CGdiObject*)c, (HGDIOBJ__*)(LoadBitmapA(hInstance, (sbyte*)(((ushort)nIDResource)))));
     }
     public static unsafe int fti(CDC* c, int x, int y, int nWidth, int nHeight, CDC* pSrcDC, int xSrc, int ySrc, uint dwRop) {
-        return BitBlt((HDC__*)(*(int*)((int)c + 4)), (int)x, (int)y, nWidth, nHeight, (HDC__*)ftj(pSrcDC), (int)xSrc, (int)ySrc, (uint)dwRop);
+        return BitBlt((HDC__*)(*(int*)((int)c + 4)), x, y, nWidth, nHeight, ftj(pSrcDC), xSrc, ySrc, dwRop);
     }
     /// <summary>
     /// A null CDC yields a null device context rather than faulting, and the blit helpers pass that
@@ -544,7 +544,7 @@ internal partial class Module {
         return (HDC__*)((c != null) ? *(int*)((int)c + 4) : 0);
     }
     public static unsafe int ftk(CDC* c, int x, int y, int nWidth, int nHeight, CDC* pSrcDC, int xSrc, int ySrc, int nSrcWidth, int nSrcHeight, uint dwRop) {
-        return StretchBlt((HDC__*)(*(int*)((int)c + 4)), (int)x, (int)y, nWidth, nHeight, (HDC__*)ftj(pSrcDC), (int)xSrc, (int)ySrc, nSrcWidth, nSrcHeight, (uint)dwRop);
+        return StretchBlt((HDC__*)(*(int*)((int)c + 4)), x, y, nWidth, nHeight, ftj(pSrcDC), xSrc, ySrc, nSrcWidth, nSrcHeight, dwRop);
     }
     public static unsafe int ftl(CDC* c, CDC* pDC) {
         return hic(c, CreateCompatibleDC((HDC__*)ftj(pDC)));
@@ -555,14 +555,14 @@ internal partial class Module {
     /// deleted before the new load.
     /// </summary>
     public static unsafe int fua(SellazaDialog* c) {
-        int result = (int)hiw((CDialog*)c);
+        int result = hiw((CDialog*)c);
         if (fun() && *(int*)((int)c + 120) != 0) {
             if (*(int*)((int)c + 116) != 0) {
                 gmp((CGdiObject*)((nint)c + 112));
             }
             fth((CBitmap*)((nint)c + 112), (uint)(*(int*)((int)c + 120)));
         }
-        return (int)(result);
+        return result;
     }
     /// <summary>
     /// With the flag clear, the base painting is used. Otherwise the bitmap stored at offset 112 is
@@ -603,11 +603,11 @@ internal partial class Module {
         hjs((CDialog*)c, 0);
     }
     public static unsafe ATL.CStringT* SellazaIniGetProfStr(ATL.CStringT* c, sbyte* section, sbyte* key, sbyte* dflt) {
-        fvx(c, (sbyte*)section, (sbyte*)key, (sbyte*)dflt);
+        fvx(c, section, key, dflt);
         return c;
     }
     public static unsafe void SellazaIniPutProfStr(sbyte* section, sbyte* key, sbyte* value) {
-        fwa((sbyte*)section, (sbyte*)key, (sbyte*)value);
+        fwa(section, key, value);
     }
     [System.Runtime.CompilerServices.SpecialName]
     public static unsafe ATL.COleDateTime* ezx(ATL.COleDateTime* c, _FILETIME* filetimeSrc) {
@@ -656,13 +656,13 @@ internal partial class Module {
         return SendMessageA((HWND__*)(*(int*)((int)c + 28)), (uint)326, (uint)0, (int)0);
     }
     public static unsafe int fyf(CMenu* c, uint nPosition, uint nFlags, uint nIDNewItem, sbyte* lpszNewItem) {
-        return ModifyMenuA((HMENU__*)(*(int*)((int)c + 4)), (uint)nPosition, (uint)nFlags, (uint)nIDNewItem, (sbyte*)lpszNewItem);
+        return ModifyMenuA((HMENU__*)(*(int*)((int)c + 4)), nPosition, nFlags, nIDNewItem, lpszNewItem);
     }
     public static unsafe CMenu* fyg(CMenu* c, int nPos) {
-        return (CMenu*)(hkj(GetSubMenu((HMENU__*)(*(int*)((int)c + 4)), (int)nPos)));
+        return (CMenu*)(hkj(GetSubMenu((HMENU__*)(*(int*)((int)c + 4)), nPos)));
     }
     public static unsafe CWnd* fyh(CWnd* c, uint nCmd) {
-        return (CWnd*)(gmz(GetWindow((HWND__*)(*(int*)((int)c + 28)), (uint)nCmd)));
+        return (CWnd*)(gmz(GetWindow((HWND__*)(*(int*)((int)c + 28)), nCmd)));
     }
     public static unsafe CMenu* fyi(CWnd* c) {
         return (CMenu*)(hkj(GetMenu((HWND__*)(*(int*)((int)c + 28)))));
@@ -756,7 +756,7 @@ internal partial class Module {
     /// The RAPI session is always uninitialized, whatever geu returns.
     /// </summary>
     public static int gev() {
-        int i = geu((uint)10);
+        int i = geu(10);
         CeRapiUninit();
         return i;
     }
@@ -805,10 +805,10 @@ internal partial class Module {
         if (p == null) {
             return 0U;
         }
-        if ((((*(sbyte*)(p) == 45) && (*(sbyte*)((nint)p + 1)) == 0))) {
+        if ((((*p == 45) && (*(sbyte*)((nint)p + 1)) == 0))) {
             return 0U;
         }
-        uint i = strlen((sbyte*)p);
+        uint i = strlen(p);
         while (i > 0 && (((*((sbyte*)((nint)p - 1 + (int)i)))) == 13 || ((*((sbyte*)((nint)p - 1 + (int)i)))) == 10)) {
             i = i - 1;
         }
@@ -857,6 +857,6 @@ internal partial class Module {
     public static unsafe void gft(CHardAbortException* c) {
     }
     public static unsafe HWND__* SellazaWndFind(sbyte* lpszWndTitle) {
-        return SellazaWndFind((sbyte*)lpszWndTitle, 0U, 0U);
+        return SellazaWndFind(lpszWndTitle, 0U, 0U);
     }
 }
