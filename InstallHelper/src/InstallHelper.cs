@@ -546,20 +546,20 @@ namespace InstallHelper
 
         public static string GetUserName(int userID)
         {
-            StringBuilder userDirBuffer = new StringBuilder(256);
+            StringBuilder userNameBuffer = new StringBuilder(256);
             // The size passed in is the buffer capacity plus one for the terminator, which is 257
             // and fits in a short.
-            short size = (short) (userDirBuffer.Capacity+1);
+            short size = (short) (userNameBuffer.Capacity+1);
             int retVal;
 
-            retVal = UmGetUserName(userID, userDirBuffer, ref size);
+            retVal = UmGetUserName(userID, userNameBuffer, ref size);
 
             // A return of zero or less is treated as failure, and that value is put into the
             // message.
             if (retVal <= 0)
                 throw new Exception(string.Format(InstallHelperCommon.GetString("ErrorUserDirectory"), retVal));
             else
-                return userDirBuffer.ToString();
+                return userNameBuffer.ToString();
         }
 
         public static string GetUserDirectory(int userID)
