@@ -26,8 +26,8 @@ internal partial class Module {
     public static unsafe ATL.CSimpleStringT* etc(ATL.CSimpleStringT* c, ATL.CSimpleStringT* strSrc) {
         // Character data starts 16 bytes after its header. Reference count, capacity and length
         // are read from that header at offsets 12, 8 and 4.
-        ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)strSrc) - 16);
-        *((int*)c) = (int)((int)(etd(i)) + 16);
+        ATL.CStringData* pData = (ATL.CStringData*)((int)(*(int*)strSrc) - 16);
+        *((int*)c) = (int)etd(pData) + 16;
         return c;
     }
     public static void ete() {
@@ -105,9 +105,9 @@ internal partial class Module {
     /// pointer is handed out.
     /// </summary>
     public static unsafe sbyte* eui(ATL.CSimpleStringT* c) {
-        ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)c) - 16);
-        if (*(int*)((int)i + 12) > 1) {
-            euz(c, *(int*)((int)i + 4));
+        ATL.CStringData* pData = (ATL.CStringData*)((int)(*(int*)c) - 16);
+        if (*(int*)((int)pData + 12) > 1) {
+            euz(c, *(int*)((int)pData + 4));
         }
         return (sbyte*)(*(int*)c);
     }
@@ -184,8 +184,8 @@ internal partial class Module {
     /// small, so a single sign test covers both cases.
     /// </summary>
     public static unsafe sbyte* evf(ATL.CSimpleStringT* c, int nLength) {
-        ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)c) - 16);
-        if ((((1 - *(int*)((int)i + 12)) | (*(int*)((int)i + 8) - nLength)) < 0)) {
+        ATL.CStringData* pData = (ATL.CStringData*)((int)(*(int*)c) - 16);
+        if ((((1 - *(int*)((int)pData + 12)) | (*(int*)((int)pData + 8) - nLength)) < 0)) {
             evg(c, nLength);
         }
         return (sbyte*)(*(int*)c);
@@ -195,25 +195,25 @@ internal partial class Module {
     /// place, so other holders of that data keep their contents.
     /// </summary>
     public static unsafe void evg(ATL.CSimpleStringT* c, int nLength) {
-        ATL.CStringData* i = (ATL.CStringData*)((int)(*(int*)c) - 16);
-        int k = *(int*)((int)i + 4);
-        if (k > nLength) {
-            nLength = k;
+        ATL.CStringData* pData = (ATL.CStringData*)((int)(*(int*)c) - 16);
+        int nDataLength = *(int*)((int)pData + 4);
+        if (nDataLength > nLength) {
+            nLength = nDataLength;
         }
-        if (*(int*)((int)i + 12) > 1) {
+        if (*(int*)((int)pData + 12) > 1) {
             euz(c, nLength);
         } else {
-            int m = *(int*)((int)i + 8);
-            if (m < nLength) {
-                int n = m;
+            int nAllocLength = *(int*)((int)pData + 8);
+            if (nAllocLength < nLength) {
+                int nNewLength = nAllocLength;
                 // Growth step: capacity doubles up to 1024, then rises by 1024 at a time, and is
                 // raised to nLength if still short. For example 600 needing 700 gives 1200, 2000
                 // needing 2100 gives 3024, and 10 needing 50 gives 50.
-                n = (n > 1024) ? (n + 1024) : (n << 1);
-                if (n < nLength) {
-                    n = nLength;
+                nNewLength = (nNewLength > 1024) ? (nNewLength + 1024) : (nNewLength << 1);
+                if (nNewLength < nLength) {
+                    nNewLength = nLength;
                 }
-                evh(c, n);
+                evh(c, nNewLength);
             }
         }
     }
